@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace NarutoMod.Survivors.Naruto.Clones
+{
+    public class NarutoCloneMarker : MonoBehaviour
+    {
+    }
+}

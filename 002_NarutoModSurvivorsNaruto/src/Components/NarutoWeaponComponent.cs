@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace NarutoMod.Survivors.Naruto.Components
+{
+    internal class NarutoWeaponComponent : MonoBehaviour
+    {
+        private void Awake()
+        {
+        }
+    }
+}

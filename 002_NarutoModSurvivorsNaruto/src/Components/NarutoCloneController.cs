@@ -609,7 +609,7 @@ namespace NarutoMod.Survivors.Naruto.Components
                 foreach (var m in affected) NarutoClones.RequestCommand(body, cmd, m.netId, target);
             }
             Refresh();
-            Toast(ally ? (one ? "Clone" : "Clones") + ": follow " + Util.GetBestBodyName(ally.gameObject) + "!" : ToastFor(cmd, one));
+            Toast(ally ? (one ? "Clone" : "Clones") + ": follow " + RoR2.Util.GetBestBodyName(ally.gameObject) + "!" : ToastFor(cmd, one));
         }
 
         /// <summary>The player standing under the crosshair on your team, if there is one.</summary>

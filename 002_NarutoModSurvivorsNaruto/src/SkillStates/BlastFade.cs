@@ -30,7 +30,7 @@ namespace NarutoMod.Survivors.Naruto.SkillStates
                 started = true;
                 // The extra 0.35s is the fade tail, so the blast stays fully visible for the whole
                 // tick run; for example, 4 ticks at 0.25s live 1.35s.
-                duration = Modules.NarutoTuning.RasenshurikenTicks.Value * Modules.NarutoTuning.RasenshurikenTickInterval.Value + 0.35f;
+                duration = NarutoTuning.RasenshurikenTicks.Value * NarutoTuning.RasenshurikenTickInterval.Value + 0.35f;
                 parts = GetComponentsInChildren<WindSpinner>();
                 discs = GetComponentsInChildren<ChakraModelSpin>();
                 // remember the spawner's full (burst-scaled) size, then scale in by hand

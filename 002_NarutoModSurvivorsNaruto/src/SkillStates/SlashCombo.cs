@@ -105,7 +105,7 @@ namespace NarutoMod.Survivors.Naruto.SkillStates
             bool finisher = Step == 3;
             // Example: with a hit damage of 2 and a finisher multiplier of 1.5, swings 0 to 2 use
             // a coefficient of 2 and the finisher uses 3.
-            damageCoefficient = Modules.NarutoTuning.M1HitDamage.Value * (finisher ? Modules.NarutoTuning.M1FinisherMult.Value : 1f);
+            damageCoefficient = NarutoTuning.M1HitDamage.Value * (finisher ? NarutoTuning.M1FinisherMult.Value : 1f);
             procCoefficient = 1f;
             pushForce = finisher ? 1200f : 300f;
             // Only the finisher adds knockback: 700 upward plus 1500 along the aim direction.
@@ -120,7 +120,7 @@ namespace NarutoMod.Survivors.Naruto.SkillStates
             if (!airborne) hitHopVelocity = 0f;
             // Example: grounded swing 2 with a scale of 1 lasts 0.55s, and its hitbox opens at 32%
             // and closes at 50% of that.
-            baseDuration = t[Step, 0] * Modules.NarutoTuning.M1DurationScale.Value;
+            baseDuration = t[Step, 0] * NarutoTuning.M1DurationScale.Value;
             attackStartPercentTime = t[Step, 1];
             attackEndPercentTime = t[Step, 2];
             earlyExitPercentTime = t[Step, 3];
@@ -134,8 +134,8 @@ namespace NarutoMod.Survivors.Naruto.SkillStates
             muzzleString = "SwingCenter";
             playbackRateParam = "Slash.playbackRate";
             swingEffectPrefab = null;
-            hitEffectPrefab = Modules.NarutoAssets.swordHitImpactEffect;
-            impactSound = Modules.NarutoAssets.swordHitSoundEvent.index;
+            hitEffectPrefab = NarutoAssets.swordHitImpactEffect;
+            impactSound = NarutoAssets.swordHitSoundEvent.index;
 
             // clones skip the hit effect and swing sound
             if (NarutoTuning.CloneSimplifiedEffects.Value && NarutoClones.IsClone(gameObject))
@@ -164,7 +164,7 @@ namespace NarutoMod.Survivors.Naruto.SkillStates
         {
             if (!isAuthority || swingIndex < 0) return;
             // same targeting Rasengan uses
-            var target = RasenganTargeting.FindForMelee(gameObject, GetTeam(), GetAimRay(), Modules.NarutoTuning.M1LungeRange.Value);
+            var target = RasenganTargeting.FindForMelee(gameObject, GetTeam(), GetAimRay(), NarutoTuning.M1LungeRange.Value);
             if (!target) return;
 
             float radius = target.healthComponent && target.healthComponent.body ? target.healthComponent.body.radius : 0f;
@@ -203,7 +203,7 @@ namespace NarutoMod.Survivors.Naruto.SkillStates
                     // Velocity is cleared on each lunge tick so gravity and momentum don't bend
                     // the snap; rootMotion then moves M1LungeSpeed units per second.
                     characterMotor.velocity = UnityEngine.Vector3.zero;
-                    characterMotor.rootMotion += dir * Modules.NarutoTuning.M1LungeSpeed.Value * dt;
+                    characterMotor.rootMotion += dir * NarutoTuning.M1LungeSpeed.Value * dt;
                     if (characterDirection) characterDirection.forward = dir;
                 }
             }
@@ -217,13 +217,13 @@ namespace NarutoMod.Survivors.Naruto.SkillStates
                 float strength, start, end;
                 if (airborne)
                 {
-                    strength = Modules.NarutoTuning.M1AirTravel.Value;
+                    strength = NarutoTuning.M1AirTravel.Value;
                     start = 0f;
                     end = attackEndPercentTime * duration;   // carry until the hitbox ends
                 }
                 else
                 {
-                    strength = StepIn[Step, 0] * Modules.NarutoTuning.M1StepInScale.Value;
+                    strength = StepIn[Step, 0] * NarutoTuning.M1StepInScale.Value;
                     start = StepIn[Step, 1] * duration;
                     end = StepIn[Step, 2] * duration;
                 }
@@ -244,7 +244,7 @@ namespace NarutoMod.Survivors.Naruto.SkillStates
             // cap fall speed while an air swing runs
             if (airborne && characterMotor && isAuthority)
             {
-                float terminal = Modules.NarutoTuning.M1AirFallSpeed.Value;
+                float terminal = NarutoTuning.M1AirFallSpeed.Value;
                 // Only downward speed past the limit is clipped; rising and horizontal speed are
                 // kept.
                 if (characterMotor.velocity.y < -terminal)

@@ -27,7 +27,7 @@ namespace NarutoMod.Survivors.Naruto.SkillStates
         public override void FixedUpdate()
         {
             base.FixedUpdate();
-            if (isAuthority && fixedAge >= Modules.NarutoTuning.SubHandSignSeconds.Value) outer.SetNextStateToMain();
+            if (isAuthority && fixedAge >= NarutoTuning.SubHandSignSeconds.Value) outer.SetNextStateToMain();
         }
 
         public override InterruptPriority GetMinimumInterruptPriority()

@@ -13,8 +13,8 @@ namespace NarutoMod.Survivors.Naruto.SkillStates
     {
         public static float KunaiDuration = 0.4f;
 
-        protected override GameObject Projectile { get { return Modules.NarutoAssets.kunaiProjectilePrefab; } }
-        protected override float Damage { get { return Modules.NarutoTuning.ThrowDamage.Value; } }
+        protected override GameObject Projectile { get { return NarutoAssets.kunaiProjectilePrefab; } }
+        protected override float Damage { get { return NarutoTuning.ThrowDamage.Value; } }
         protected override float Duration { get { return KunaiDuration; } }
 
         public override void PlayAnimation(float duration)

@@ -13,6 +13,8 @@ namespace NarutoMod.Survivors.Naruto
     {
         // armor buff
         public static BuffDef armorBuff;
+        // held while the Kurama avatar is up
+        public static BuffDef avatarBuff;
 
         public static void Init(AssetBundle assetBundle)
         {
@@ -27,6 +29,7 @@ namespace NarutoMod.Survivors.Naruto
             foreach (var form in NarutoTuning.Forms)
                 formBuffs[form.order] = Content.CreateAndAddBuff(
                     "NarutoForm_" + form.id, formIcon, FormColors[form.order], false, false);
+            avatarBuff = Content.CreateAndAddBuff("NarutoKuramaAvatar", formIcon, FormColors[4], false, false);
         }
 
         // One buff per form, indexed by form order (0 = normal).

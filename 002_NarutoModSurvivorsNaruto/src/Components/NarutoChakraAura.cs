@@ -32,6 +32,7 @@ namespace NarutoMod.Survivors.Naruto.Components {
     }
 
     public static Material GlowMaterial { get { return glowMat; } }
+    public static Material FlameMaterial { get { return flameMat; } }
 
     static AssetBundle bundle;
     static Material flameMat, glowMat, bodyMat;
@@ -110,11 +111,13 @@ namespace NarutoMod.Survivors.Naruto.Components {
 
     float flareUntil;
     public void Flare(float seconds) { flareUntil = Time.time + seconds; }
+    float suppressUntil;
+    public void Suppress(float seconds) { suppressUntil = Time.time + seconds; }
 
     void Update() {
       if (!body) return;
       bool hidden = (disguise && disguise.Disguised) || (model && model.invisibilityCount > 0)
-                    || !body.healthComponent || !body.healthComponent.alive;
+                    || !body.healthComponent || !body.healthComponent.alive || Time.time < suppressUntil;
       int rform = Mathf.Clamp(CurrentForm(), 0, PLight.Length - 1);
       float passive = FormAuraOpacity[rform];
       bool charging = Charging();

@@ -461,6 +461,7 @@ namespace NarutoMod.Survivors.Naruto.SkillStates
     {
         public static readonly List<RasenshurikenProjectile> live = new List<RasenshurikenProjectile>();
         public ProjectileController controller { get; private set; }
+        public float sizeMult = 1f;
         private float age;
         private bool done;
 
@@ -514,7 +515,7 @@ namespace NarutoMod.Survivors.Naruto.SkillStates
             var pd = GetComponent<ProjectileDamage>();
             var owner = pc ? pc.owner : null;
             float frac = pd ? Mathf.Clamp01(pd.force) : 0f; // force carries the charge fraction
-            float radius = Mathf.Lerp(NarutoTuning.RasenshurikenRadiusMin.Value, NarutoTuning.RasenshurikenRadiusMax.Value, frac);
+            float radius = Mathf.Lerp(NarutoTuning.RasenshurikenRadiusMin.Value, NarutoTuning.RasenshurikenRadiusMax.Value, frac) * sizeMult;
 
             var go = new GameObject("RasenshurikenBlast");
             var blast = go.AddComponent<RasenshurikenBlast>();

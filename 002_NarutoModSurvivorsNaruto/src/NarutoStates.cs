@@ -43,6 +43,16 @@ namespace NarutoMod.Survivors.Naruto {
             Content.AddEntityState(typeof(TailedBeastRasenganDash));
             Content.AddEntityState(typeof(TailedBeastBombCharge));
             Content.AddEntityState(typeof(SixPathsBarrage));
+            Content.AddEntityState(typeof(NarutoAirKick));
+
+            Content.AddEntityState(typeof(KuramaAvatarCharge));
+            Content.AddEntityState(typeof(KuramaClaw));
+            Content.AddEntityState(typeof(KuramaRoar));
+            Content.AddEntityState(typeof(KuramaChakraDash));
+            Content.AddEntityState(typeof(KuramaRasenshuriken));
+            Content.AddEntityState(typeof(KuramaBeastBomb));
+            Content.AddEntityState(typeof(KuramaBombBarrage));
+            Content.AddEntityState(typeof(KuramaYinYangRasenshuriken));
         }
     }
 }

@@ -190,6 +190,10 @@ namespace NarutoMod.Survivors.Naruto
                 throwKunaiDef.baseRechargeInterval = NarutoTuning.ThrowCooldown.Value;
                 throwKunaiDef.baseMaxStock = NarutoTuning.ThrowCharges.Value;
             }
+            if (Components.NarutoKuramaAvatar.slamDef) Components.NarutoKuramaAvatar.slamDef.baseRechargeInterval = NarutoTuning.AvatarRoarCooldown.Value;
+            if (Components.NarutoKuramaAvatar.dashDef) Components.NarutoKuramaAvatar.dashDef.baseRechargeInterval = NarutoTuning.AvatarDashCooldown.Value;
+            if (Components.NarutoKuramaAvatar.rasenshurikenDef) Components.NarutoKuramaAvatar.rasenshurikenDef.baseRechargeInterval = NarutoTuning.RasenshurikenCooldown.Value;
+            if (Components.NarutoKuramaAvatar.bombDef) Components.NarutoKuramaAvatar.bombDef.baseRechargeInterval = NarutoTuning.AvatarBombCooldown.Value;
             NarutoAssets.ApplyKunaiTuning();
             // the custom tooltips are generated from tuning — refresh them
             NarutoTokens.AddNarutoTokens();
@@ -209,6 +213,7 @@ namespace NarutoMod.Survivors.Naruto
             NarutoMod.Survivors.Naruto.Components.NarutoFormSkillIcon.InstallHooks();
             NarutoMod.Survivors.Naruto.Components.NarutoCloneSkillIcon.InstallHooks();
             NarutoMod.Survivors.Naruto.Components.NarutoCloneController.InstallInputHook();
+            NarutoMod.Survivors.Naruto.Components.NarutoKuramaAvatar.InstallHooks();
             R2API.Networking.NetworkingAPI.RegisterMessageType<NarutoMod.Survivors.Naruto.SkillStates.RasenshurikenDetonateMessage>();
             R2API.Networking.NetworkingAPI.RegisterMessageType<NarutoMod.Survivors.Naruto.Components.ChakraChargeMessage>();
             R2API.Networking.NetworkingAPI.RegisterMessageType<NarutoMod.Survivors.Naruto.Components.ChakraChargeBroadcast>();
@@ -268,6 +273,7 @@ namespace NarutoMod.Survivors.Naruto
             bodyPrefab.AddComponent<Components.NarutoChakraAura>();
             bodyPrefab.AddComponent<Components.NarutoWallFeetGlow>();
             bodyPrefab.AddComponent<Components.NarutoFormAbility>();
+            bodyPrefab.AddComponent<Components.NarutoKuramaAvatar>();
             bodyPrefab.AddComponent<SkillStates.RasenshurikenDetonator>();
             // Naruto's own death state instead of the default
             var naruDeath = bodyPrefab.GetComponent<RoR2.CharacterDeathBehavior>();
@@ -321,6 +327,36 @@ namespace NarutoMod.Survivors.Naruto
         AddSpecialSkills();
             AddFormSkill();
             AddCloneSkill();
+            AddAvatarSkills();
+        }
+
+        // the Kurama avatar's skill bar: overrides of the four slots while the avatar is up
+        private void AddAvatarSkills()
+        {
+            SkillDef Avatar(string name, System.Type state, float cooldown, bool keyPress) => Skills.CreateSkillDef(new SkillDefInfo
+            {
+                skillName = "NarutoAvatar" + name,
+                skillNameToken = NARUTO_PREFIX + "AVATAR_" + name.ToUpperInvariant() + "_NAME",
+                skillDescriptionToken = NARUTO_PREFIX + "AVATAR_" + name.ToUpperInvariant() + "_DESCRIPTION",
+                skillIcon = Icon("texNarutoAvatar" + name + "Icon", "texNarutoPassiveIcon"),
+                activationState = new SerializableEntityStateType(state),
+                activationStateMachineName = "Weapon",
+                interruptPriority = InterruptPriority.Skill,
+                baseRechargeInterval = cooldown,
+                baseMaxStock = 1,
+                rechargeStock = 1,
+                requiredStock = 1,
+                stockToConsume = 1,
+                mustKeyPress = keyPress,
+                isCombatSkill = true,
+                canceledFromSprinting = false,
+                cancelSprintingOnActivation = false
+            });
+            Components.NarutoKuramaAvatar.clawDef = Avatar("Claw", typeof(KuramaClaw), 0f, false);
+            Components.NarutoKuramaAvatar.slamDef = Avatar("Roar", typeof(KuramaRoar), NarutoTuning.AvatarRoarCooldown.Value, true);
+            Components.NarutoKuramaAvatar.dashDef = Avatar("Dash", typeof(KuramaChakraDash), NarutoTuning.AvatarDashCooldown.Value, true);
+            Components.NarutoKuramaAvatar.rasenshurikenDef = Avatar("Rasenshuriken", typeof(KuramaRasenshuriken), NarutoTuning.RasenshurikenCooldown.Value, true);
+            Components.NarutoKuramaAvatar.bombDef = Avatar("Bomb", typeof(KuramaBeastBomb), NarutoTuning.AvatarBombCooldown.Value, true);
         }
 
         // the form ability: one SkillDef per form, the slot starts on the first
@@ -621,6 +657,8 @@ namespace NarutoMod.Survivors.Naruto
                 prefabCharacterModel.gameObject.AddComponent<Components.NarutoSpringBones>();
             if (!prefabCharacterModel.GetComponent<Components.NarutoCloakPhysics>())
                 prefabCharacterModel.gameObject.AddComponent<Components.NarutoCloakPhysics>();
+            if (!prefabCharacterModel.GetComponent<Components.NarutoClothPusher>())
+                prefabCharacterModel.gameObject.AddComponent<Components.NarutoClothPusher>();
             // the lobby display model gets the same treatment
             CharacterModel displayModel = displayPrefab ? displayPrefab.GetComponentInChildren<CharacterModel>() : null;
             if (displayModel && !displayModel.GetComponent<ModelSkinController>())
@@ -629,6 +667,8 @@ namespace NarutoMod.Survivors.Naruto
                 displayModel.gameObject.AddComponent<Components.NarutoSpringBones>();
             if (displayModel && !displayModel.GetComponent<Components.NarutoCloakPhysics>())
                 displayModel.gameObject.AddComponent<Components.NarutoCloakPhysics>();
+            if (displayModel && !displayModel.GetComponent<Components.NarutoClothPusher>())
+                displayModel.gameObject.AddComponent<Components.NarutoClothPusher>();
         }
 
         //Creates a prefab that can be used to spawn an ai for your character

@@ -54,6 +54,7 @@ namespace NarutoMod.Survivors.Naruto.Clones
             Strip<NarutoCameraZoom>();
             Strip<RasenshurikenDetonator>();
             Strip<NarutoFormAbility>();
+            Strip<NarutoKuramaAvatar>();
             // Ragdolls inside the copied model are not wanted on a clone
             var ml = bodyPrefab.GetComponent<ModelLocator>();
             if (ml && ml.modelTransform)

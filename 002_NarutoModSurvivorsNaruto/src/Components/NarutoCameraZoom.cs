@@ -55,7 +55,7 @@ namespace NarutoMod.Survivors.Naruto.Components
         {
             if (!ctp || !body || !body.hasEffectiveAuthority) return;
 
-            // strongest wanted factor, capped at 3.5
+            // strongest wanted factor, capped at AvatarCameraMax
             float want = 1f;
             expired.Clear();
             foreach (var kv in wants)
@@ -64,7 +64,7 @@ namespace NarutoMod.Survivors.Naruto.Components
                 else want = Mathf.Max(want, kv.Value.factor);
             }
             foreach (var k in expired) wants.Remove(k);
-            want = Mathf.Min(want, 3.5f);
+            want = Mathf.Min(want, NarutoTuning.AvatarCameraMax.Value);
             // Hysteresis: changes under 0.08, such as 2.0 to 2.05, are skipped unless zoom is
             // switching on or off.
             if (Mathf.Abs(want - applied) < 0.08f && (want > 1.001f) == active) return;

@@ -82,6 +82,14 @@ public class NarutoChakraController : MonoBehaviour
             sub.invulnSeconds = NarutoTuning.SubInvulnSeconds.Value;
             sub.negateDamageOverTime = NarutoTuning.SubNegateDamageOverTime.Value;
         }
+        var walker = GetComponent<SurvivorFramework.Movement.SurfaceWalker>();
+        if (walker)
+        {
+            walker.wallEnabled = NarutoTuning.WallEnabled.Value;
+            walker.runSpeedMult = NarutoTuning.WallRunSpeedMult.Value;
+            walker.climbBoostMult = NarutoTuning.WallClimbBoostMult.Value;
+            walker.maxSlideSeconds = NarutoTuning.WallMaxSlideSeconds.Value;
+        }
 
         NarutoSurvivor.ApplySkillTuning();
         body.MarkAllStatsDirty();

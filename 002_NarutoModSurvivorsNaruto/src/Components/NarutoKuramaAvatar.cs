@@ -170,6 +170,8 @@ namespace NarutoMod.Survivors.Naruto.Components
         public static SkillDef slamDef;
         public static SkillDef dashDef;
         public static SkillDef rasenshurikenDef;
+        public static SkillDef bombDef;
+        SkillDef specialDef;
         bool overridden;
 
         /// <summary>
@@ -965,7 +967,9 @@ namespace NarutoMod.Survivors.Naruto.Components
             Apply(loc.primary, clawDef);
             Apply(loc.secondary, slamDef);
             Apply(loc.utility, dashDef);
-            Apply(loc.special, rasenshurikenDef);
+            // R: the Tailed Beast Bomb in the Kurama version, the giant Rasenshuriken in Six Paths.
+            if (on) specialDef = Version == SixPaths ? rasenshurikenDef : bombDef;
+            Apply(loc.special, specialDef);
             void Apply(GenericSkill g, SkillDef d)
             {
                 if (!g || !d) return;

@@ -233,6 +233,10 @@ namespace NarutoMod.Survivors.Naruto.SkillStates
             {
                 base.characterMotor.moveDirection *= NarutoTuning.M1MoveSpeedMult.Value;
             }
+            if (base.characterMotor && WeaponState() is KuramaClaw claw)
+            {
+                base.characterMotor.moveDirection *= claw.MoveMult;
+            }
             EntityStates.EntityState ws = WeaponState();
             if (ws is RasenganDash || ws is NarutoDivePunch)
             {
@@ -443,6 +447,7 @@ namespace NarutoMod.Survivors.Naruto.SkillStates
             {
                 speed *= NarutoTuning.JumpLeapSprintMult.Value;
             }
+            if (Components.NarutoKuramaAvatar.IsActive(base.gameObject)) speed *= NarutoTuning.AvatarLeapMult.Value;
             BeginLeap(dir * speed);
             NotifyClones(Clones.CloneMove.Leap, leapVel);
         }

@@ -96,6 +96,16 @@ namespace NarutoMod.Survivors.Naruto.SkillStates
                             outer.SetNextState(new NarutoDivePunch { target = dive, freeDash = !dive });
                             return;
                         }
+                        // A target further below than the dive's height tolerance gets the axe kick.
+                        Vector3 from = characterBody ? characterBody.corePosition : transform.position;
+                        var low = air.flying ? null : NarutoDivePunch.FindTarget(gameObject, GetTeam(), GetAimRay(), new Vector3(0f, float.NegativeInfinity, 0f));
+                        if (low && low.healthComponent && low.healthComponent.body
+                            && low.healthComponent.body.corePosition.y < from.y - NarutoTuning.DivepunchHeightTolerance.Value)
+                        {
+                            redirected = true;
+                            outer.SetNextState(new NarutoAirKick());
+                            return;
+                        }
                     }
                 }
             }

@@ -4,6 +4,7 @@ using SurvivorFramework.Mastery;
 using SurvivorFramework.Movement;
 using SurvivorFramework.Net;
 using SurvivorFramework.Defense;
+using SurvivorFramework.UI;
 
 namespace SurvivorFramework;
 

@@ -1,5 +1,6 @@
 using System;
 using JetBrains.Annotations;
+using RoR2;
 using RoR2.Skills;
 using SurvivorFramework.Resources;
 using UnityEngine;

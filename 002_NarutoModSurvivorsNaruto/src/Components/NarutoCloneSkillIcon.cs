@@ -1,10 +1,11 @@
 /*
  * The HUD button for the shadow clone slot: a copy of the fourth stock skill icon pointed at the
  * body's "ShadowClone" skill, with the summon key as its label. It sits one step left of the form
- * skill button (or in that button's place while no form is up) and shares the resource row's
- * extra-icon slot with it: the row gets whichever of the two is further left.
+ * skill button (or in that button's place while no form is up); the resource row makes room for
+ * both.
  */
 using RoR2;
+using RoR2.Skills;
 using RoR2.UI;
 using UnityEngine;
 using UnityEngine.UI;
@@ -26,8 +27,7 @@ namespace NarutoMod.Survivors.Naruto.Components
                 orig(self);
                 self.gameObject.AddComponent<NarutoCloneSkillIcon>().hud = self;
             };
-            var formIcon = SurvivorFramework.UI.ResourceHud.extraSkillIcon;
-            SurvivorFramework.UI.ResourceHud.extraSkillIcon = () => Shown ? Shown : formIcon?.Invoke();
+            SurvivorFramework.UI.ResourceHud.extraSkillIcon = () => Shown;
         }
 
         /// <summary>A short label for a key in tooltips and on the button: M1 for Mouse0, 1 for Alpha1, LShift for LeftShift.</summary>

@@ -2,7 +2,6 @@ using System.Linq;
 using EntityStates;
 using RoR2;
 using SurvivorFramework.Effects;
-using SurvivorFramework.Helpers;
 using UnityEngine;
 
 namespace NarutoMod.Survivors.Naruto.SkillStates

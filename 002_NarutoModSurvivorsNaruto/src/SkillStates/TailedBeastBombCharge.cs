@@ -118,7 +118,7 @@ namespace NarutoMod.Survivors.Naruto.SkillStates
             diagLogged = true;
             Vector3 pos = characterBody ? characterBody.corePosition : transform.position;
             StringBuilder sb = new StringBuilder("[TBB diag] active particle systems within 12 m:");
-            foreach (var ps in FindObjectsOfType<ParticleSystem>())
+            foreach (var ps in UnityEngine.Object.FindObjectsOfType<ParticleSystem>())
             {
                 // 144 is 12 squared, so squared distances are compared against the 12 m radius
                 // without a square root.

@@ -35,10 +35,10 @@ public class NarutoChakraController : MonoBehaviour
             () => isCharging || (bool)clonesCtl && clonesCtl.chargeCount > 0;
         chakra.maxProvider =
             () => NarutoTuning.ChakraPoolBase.Value
-                + NarutoTuning.ChakraPoolPerMastery.Value * (Mathf.Max(1, mastery.GetLevel(0)) - 1);
+                + NarutoTuning.ChakraPoolPerMastery.Value * (Mathf.Max(1, mastery.totalMastery) - 1);
         chakra.regenProvider =
             () => NarutoTuning.ChakraRegenBase.Value
-                + NarutoTuning.ChakraRegenPerMastery.Value * (Mathf.Max(1, mastery.GetLevel(0)) - 1);
+                + NarutoTuning.ChakraRegenPerMastery.Value * (Mathf.Max(1, mastery.totalMastery) - 1);
 
         mastery.xpBaseProvider = () => NarutoTuning.MasteryXpBase.Value;
         mastery.xpGrowthProvider = () => NarutoTuning.MasteryXpGrowth.Value;
@@ -46,6 +46,7 @@ public class NarutoChakraController : MonoBehaviour
         mastery.xpPerKill = () => NarutoTuning.MasteryXpPerKill.Value;
         mastery.eliteKillMult = () => NarutoTuning.MasteryEliteKillMult.Value;
         mastery.bossKillMult = () => NarutoTuning.MasteryBossKillMult.Value;
+        mastery.startLevelProvider = () => NarutoTuning.MasteryStartLevel.Value;
     }
 
     void Start()

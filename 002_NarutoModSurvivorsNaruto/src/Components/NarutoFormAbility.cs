@@ -72,6 +72,8 @@ namespace NarutoMod.Survivors.Naruto.Components
             }
             NarutoTuning.Changed += RefreshCooldowns;
             RefreshCooldowns();
+            // The local player's status line shows in the framework's resource row.
+            SurvivorFramework.UI.ResourceHud.statusLine = go => go && go.GetComponent<NarutoFormAbility>() ? go.GetComponent<NarutoFormAbility>().Status() : null;
         }
         void OnDestroy() { NarutoTuning.Changed -= RefreshCooldowns; }
 

@@ -94,7 +94,6 @@ namespace UnityEngine
         {
             var go = GameObject.Bare(src.name);
             go.layer = src.layer;
-            go.SetActive(src.activeSelf);
             map[src] = go;
             foreach (var c in src.comps)
             {
@@ -109,6 +108,7 @@ namespace UnityEngine
             }
             foreach (var child in src.transform.children)
                 CopyTree(child.gameObject, map).transform.SetParent(go.transform, false);
+            go.SetActive(src.activeSelf);
             go.outOfScene = false;
             return go;
         }

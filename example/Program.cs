@@ -1,0 +1,264 @@
+// The example host: does the game's part and no more. It builds a small scene, loads the plug-in as
+// BepInEx would, lets the game collect the content pack, spawns the player's Naruto through a
+// CharacterMaster with a local user, a camera direction and a HUD, then reads commands from standard
+// input (one a line) and steps the stand-in game at a fixed 1/60 s.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using BepInEx;
+using NarutoMod.Survivors.Naruto.Clones;
+using RoR2;
+using RoR2.UI;
+using SurvivorFramework.Forms;
+using SurvivorFramework.Mastery;
+using SurvivorFramework.Resources;
+using UnityEngine;
+
+namespace Example
+{
+    static class Program
+    {
+        const float Frame = 1f / 60f;
+        static BaseUnityPlugin plugin;
+        static CharacterMaster player;
+        static int enemyCount;
+
+        static void Main()
+        {
+            BuildScene();
+            LoadPlugin();
+            RoR2.ContentManagement.ContentManager.StandInLoadAll();
+            SpawnPlayer();
+            // the spawn-in plays out before the player gets control, as in the game
+            var bodyMachine = EntityStateMachine.FindByCustomName(player.GetBodyObject(), "Body");
+            for (int i = 0; i < 600 && (i == 0 || bodyMachine && !bodyMachine.IsInMainState()); i++) Step(Frame);
+            Console.WriteLine("Naruto is in. Commands: hold/release/tap KEY, mouse X Y, aim X Y Z, wait SECONDS, enemy X Y Z [HP], set SECTION KEY VALUE, status, quit");
+            string line;
+            while ((line = Console.ReadLine()) != null)
+            {
+                var t = line.Trim().Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+                if (t.Length == 0) continue;
+                if (t[0] == "quit") break;
+                try { Command(t); }
+                catch (FormatException e) { Console.WriteLine("error: " + e.Message); }
+            }
+        }
+
+        // The stage: a floor, a wall to the right, and a pool of water (Unity's Water layer 4) to the left.
+        static void BuildScene()
+        {
+            Box("Floor", new Vector3(10f, -0.5f, 0f), new Vector3(60f, 1f, 60f), LayerIndex.world.intVal);
+            Box("Wall", new Vector3(8f, 5f, 0f), new Vector3(1f, 10f, 30f), LayerIndex.world.intVal);
+            Box("PoolBottom", new Vector3(-27.5f, -3.5f, 0f), new Vector3(15f, 1f, 60f), LayerIndex.world.intVal);
+            Box("Water", new Vector3(-27.5f, -1.5f, 0f), new Vector3(15f, 3f, 60f), LayerIndex.water.intVal);
+            new GameObject("Run").AddComponent<RoR2.Run>();
+            new GameObject("Stage").AddComponent<Stage>();
+        }
+
+        static void Box(string name, Vector3 center, Vector3 size, int layer)
+        {
+            var go = new GameObject(name) { layer = layer };
+            go.transform.position = center;
+            go.AddComponent<BoxCollider>().size = size;
+        }
+
+        // BepInEx's chain loader: find the plug-in class, put it on a kept object; AddComponent runs its Awake.
+        static void LoadPlugin()
+        {
+            Paths.ConfigPath = Path.Combine(Directory.GetCurrentDirectory(), "BepInEx", "config");
+            Type type = Assembly.Load("NarutoMod").GetTypes()
+                .First(x => x.IsSubclassOf(typeof(BaseUnityPlugin)) && !x.IsAbstract && x.IsDefined(typeof(BepInPlugin), false));
+            var manager = new GameObject("BepInEx_Manager");
+            UnityEngine.Object.DontDestroyOnLoad(manager);
+            plugin = (BaseUnityPlugin)manager.AddComponent(type);
+        }
+
+        static void SpawnPlayer()
+        {
+            GameObject prefab = BodyCatalog.FindBodyPrefab("NarutoBody") ?? throw new InvalidOperationException("NarutoBody is not in the body catalog");
+            var masterObject = new GameObject("PlayerMaster");
+            player = masterObject.AddComponent<CharacterMaster>();
+            masterObject.AddComponent<Inventory>();
+            var pcmc = masterObject.AddComponent<PlayerCharacterMasterController>();
+            player.bodyPrefab = prefab;
+            player.teamIndex = TeamIndex.Player;
+            var user = new LocalUser { cachedMasterController = pcmc };
+            var networkUser = new GameObject("NetworkUser").AddComponent<NetworkUser>();
+            networkUser.localUser = user;
+            pcmc.networkUser = user.currentNetworkUser = networkUser;
+            LocalUserManager.StandInSetFirst(user);
+            CameraRigController.StandInAimDirection = Vector3.forward;
+            player.Respawn(Vector3.zero, Quaternion.identity);
+            var hud = new GameObject("HUD").AddComponent<HUD>();
+            hud.localUserViewer = user;
+            var rig = new GameObject("CameraRig").AddComponent<CameraRigController>();
+            rig.target = player.GetBodyObject();
+            rig.hud = hud;
+            rig.localUserViewer = user;
+            user.cameraRigController = rig;
+        }
+
+        static void Step(float seconds)
+        {
+            for (int i = Math.Max(1, (int)Math.Round(seconds / Frame)); i > 0; i--) StandInHost.Step(Frame);
+        }
+
+        static float F(string s)
+        {
+            if (!float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out float f) || float.IsNaN(f) || float.IsInfinity(f))
+                throw new FormatException("bad number '" + s + "'");
+            return f;
+        }
+
+        static KeyCode Key(string s)
+        {
+            if (!char.IsLetter(s[0]) || !Enum.TryParse(s, true, out KeyCode k)) throw new FormatException("unknown key '" + s + "'");
+            return k;
+        }
+
+        static void Need(string[] t, int n, string usage)
+        {
+            if (t.Length < n) throw new FormatException("usage: " + usage);
+        }
+
+        static void Command(string[] t)
+        {
+            switch (t[0])
+            {
+                case "hold": Need(t, 2, "hold KEY"); Input.StandInSetKey(Key(t[1]), true); break;
+                case "release": Need(t, 2, "release KEY"); Input.StandInSetKey(Key(t[1]), false); break;
+                case "tap":
+                    Need(t, 2, "tap KEY");
+                    KeyCode k = Key(t[1]);
+                    Input.StandInSetKey(k, true);
+                    Step(Frame);
+                    Input.StandInSetKey(k, false);
+                    break;
+                case "mouse": Need(t, 3, "mouse X Y"); Input.StandInSetMousePosition(new Vector3(F(t[1]), F(t[2]), 0f)); break;
+                case "aim":
+                    Need(t, 4, "aim X Y Z");
+                    var aim = new Vector3(F(t[1]), F(t[2]), F(t[3]));
+                    if (aim.sqrMagnitude < 1e-8f) throw new FormatException("aim needs a non-zero direction");
+                    CameraRigController.StandInAimDirection = aim.normalized;
+                    break;
+                case "wait":
+                    Need(t, 2, "wait SECONDS");
+                    float s = F(t[1]);
+                    if (s < 0f || s > 600f) throw new FormatException("wait takes 0 to 600 seconds");
+                    Step(s);
+                    Status();
+                    break;
+                case "enemy":
+                    Need(t, 4, "enemy X Y Z [HP]");
+                    Enemy(new Vector3(F(t[1]), F(t[2]), F(t[3])), t.Length > 4 ? F(t[4]) : 200f);
+                    break;
+                case "set": Set(t); break;
+                case "status": Status(); break;
+                default: throw new FormatException("unknown command '" + t[0] + "'");
+            }
+        }
+
+        // A config value as the in-game options would set it. Sections and keys may hold spaces
+        // ("set Chakra Pool Base 200"): the first split that names a bound entry wins.
+        static void Set(string[] t)
+        {
+            Need(t, 4, "set SECTION KEY VALUE");
+            for (int i = 2; i < t.Length - 1; i++)
+                for (int j = i + 1; j < t.Length; j++)
+                {
+                    string section = string.Join(" ", t, 1, i - 1), key = string.Join(" ", t, i, j - i), value = string.Join(" ", t, j, t.Length - j);
+                    BepInEx.Configuration.ConfigEntryBase entry;
+                    try { entry = plugin.Config[section, key]; } catch (KeyNotFoundException) { continue; }
+                    try { entry.SetSerializedValue(value); }
+                    catch (Exception) { throw new FormatException("bad value '" + value + "' for " + section + "." + key); }
+                    Console.WriteLine("[" + section + "] " + key + " = " + entry.GetSerializedValue());
+                    return;
+                }
+            throw new FormatException("no config entry in '" + string.Join(" ", t, 1, t.Length - 2) + "'");
+        }
+
+        // A plain monster-team body: capsule, motor, health, and one bullseye hurt box on the entityPrecise layer.
+        static void Enemy(Vector3 foot, float hp)
+        {
+            if (hp <= 0f) throw new FormatException("HP must be above 0");
+            var go = new GameObject("Enemy" + ++enemyCount) { layer = LayerIndex.enemyBody.intVal };
+            go.SetActive(false);
+            go.transform.position = foot + Vector3.up;
+            go.AddComponent<CapsuleCollider>();
+            var body = go.AddComponent<CharacterBody>();
+            body.baseNameToken = go.name;
+            body.baseMaxHealth = hp;
+            body.levelMaxHealth = body.baseRegen = body.levelRegen = 0f;
+            var health = go.AddComponent<HealthComponent>();
+            go.AddComponent<TeamComponent>().teamIndex = TeamIndex.Monster;
+            go.AddComponent<CharacterMotor>();
+            var model = new GameObject("mdl" + go.name);
+            model.transform.SetParent(go.transform, false);
+            var group = model.AddComponent<HurtBoxGroup>();
+            var box = new GameObject("HurtBox") { layer = LayerIndex.entityPrecise.intVal };
+            box.transform.SetParent(model.transform, false);
+            box.AddComponent<CapsuleCollider>();
+            var hurtBox = box.AddComponent<HurtBox>();
+            hurtBox.healthComponent = health;
+            hurtBox.hurtBoxGroup = group;
+            hurtBox.isBullseye = true;
+            hurtBox.indexInGroup = 0;
+            group.hurtBoxes = new[] { hurtBox };
+            group.mainHurtBox = hurtBox;
+            group.bullseyeCount = 1;
+            go.AddComponent<ModelLocator>().modelTransform = model.transform;
+            go.SetActive(true);
+            Console.WriteLine(go.name + " at " + V(foot) + " with " + hp + " HP");
+        }
+
+        static string V(Vector3 v) => string.Format(CultureInfo.InvariantCulture, "({0:0.00}, {1:0.00}, {2:0.00})", v.x, v.y, v.z);
+        static string N(float f) => f.ToString("0.#", CultureInfo.InvariantCulture);
+
+        static void Status()
+        {
+            Console.WriteLine("--- t=" + Time.time.ToString("0.00", CultureInfo.InvariantCulture) + "s");
+            CharacterBody b = player ? player.GetBody() : null;
+            if (!b) { Console.WriteLine("naruto   no body"); }
+            else
+            {
+                var motor = b.characterMotor;
+                Console.WriteLine("naruto   pos " + V(b.transform.position) + "  vel " + V(motor ? motor.velocity : Vector3.zero)
+                    + "  health " + N(b.healthComponent.health) + "/" + N(b.healthComponent.fullHealth));
+                var pool = b.GetComponent<ResourcePool>();
+                var forms = b.GetComponent<FormController>();
+                var mastery = b.GetComponent<MasteryTracker>();
+                Console.WriteLine("chakra   " + (pool ? N(pool.current) + "/" + N(pool.max) + " (reserved " + N(pool.reserved) + ")" : "none")
+                    + "  form " + (forms ? forms.ActiveForm.ToString() : "-")
+                    + "  mastery " + (mastery ? string.Join(" ", Enumerable.Range(0, 6).Select(mastery.GetLevel)) + " (total " + mastery.totalMastery + ")" : "-"));
+                Console.WriteLine("states   " + string.Join("  ", b.GetComponents<EntityStateMachine>()
+                    .Select(m => m.customName + "=" + (m.state != null ? m.state.GetType().Name : "-"))));
+                var sl = b.skillLocator;
+                if (sl)
+                    Console.WriteLine("skills   " + string.Join(" | ", new[] { sl.primary, sl.secondary, sl.utility, sl.special }.Where(s => s)
+                        .Select(s => (s.skillDef ? s.skillDef.skillName : "-") + " " + s.stock + "/" + s.maxStock + " cd " + s.cooldownRemaining.ToString("0.0", CultureInfo.InvariantCulture))));
+            }
+            var clones = new List<CharacterMaster>();
+            NarutoClones.ClonesOf(player, clones);
+            Console.WriteLine("clones   " + clones.Count + (clones.Count > 0 ? ": " + string.Join(", ", clones.Select(Order)) : ""));
+            var enemies = CharacterBody.readOnlyInstancesList.Where(e => e.teamComponent && e.teamComponent.teamIndex == TeamIndex.Monster).ToList();
+            Console.WriteLine("enemies  " + (enemies.Count == 0 ? "none" : string.Join(" | ", enemies.Select(e =>
+                e.name + " " + V(e.transform.position) + " " + N(e.healthComponent ? e.healthComponent.health : 0f) + "/" + N(e.maxHealth)))));
+            var chat = Chat.StandInMessages;
+            Console.WriteLine("chat     " + (chat.Count == 0 ? "-" : string.Join(" / ", chat.Skip(Math.Max(0, chat.Count - 3)))));
+        }
+
+        // A clone's standing order, read from its brain (any member of type CloneCommand).
+        static string Order(CharacterMaster m)
+        {
+            var brain = m.GetComponents<MonoBehaviour>().FirstOrDefault(c => c.GetType().Name == "NarutoCloneBrain");
+            if (!brain) return "clone";
+            const BindingFlags all = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+            object cmd = brain.GetType().GetFields(all).FirstOrDefault(f => f.FieldType == typeof(CloneCommand))?.GetValue(brain)
+                ?? brain.GetType().GetProperties(all).FirstOrDefault(p => p.PropertyType == typeof(CloneCommand) && p.GetIndexParameters().Length == 0)?.GetValue(brain);
+            return cmd != null ? cmd.ToString() : "clone";
+        }
+    }
+}

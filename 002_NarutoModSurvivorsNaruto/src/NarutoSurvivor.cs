@@ -341,7 +341,7 @@ namespace NarutoMod.Survivors.Naruto
                 skillIcon = Icon("texNarutoAvatar" + name + "Icon", "texNarutoPassiveIcon"),
                 activationState = new SerializableEntityStateType(state),
                 activationStateMachineName = "Weapon",
-                interruptPriority = InterruptPriority.Skill,
+                interruptPriority = keyPress ? InterruptPriority.Skill : InterruptPriority.Any,   // the held claw (no key press) must not restart itself every tick
                 baseRechargeInterval = cooldown,
                 baseMaxStock = 1,
                 rechargeStock = 1,

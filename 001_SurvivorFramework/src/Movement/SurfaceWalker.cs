@@ -15,6 +15,8 @@ namespace SurvivorFramework.Movement
     {
         /// <summary>Whether walls exist for this character.</summary>
         public bool wallEnabled = true;
+        /// <summary>Whether water holds this character up.</summary>
+        public bool waterEnabled = true;
 
         public enum Mode : byte { None, Wall, Water }
         public Mode mode { get; private set; }
@@ -61,7 +63,7 @@ namespace SurvivorFramework.Movement
         float visualBlend;    // 0 on the ground, 1 on a wall — how much the body has tilted
         Vector3 lastWallForward; // last direction of travel along the surface
 
-        static int worldMask;
+        static int worldMask, waterMask;
 
         public bool hold;
 
@@ -87,12 +89,22 @@ namespace SurvivorFramework.Movement
 
         static void CharacterMotor_UpdateVelocity(On.RoR2.CharacterMotor.orig_UpdateVelocity orig, CharacterMotor self, ref Vector3 currentVelocity, float deltaTime)
         {
+            Vector3 before = currentVelocity;
             orig(self, ref currentVelocity, deltaTime);
             var walker = self.GetComponent<SurfaceWalker>();
             if (walker && walker.mode == Mode.Wall && self.hasEffectiveAuthority)
             {
                 currentVelocity = walker.wallVelocity;
                 self.velocity = walker.wallVelocity;
+            }
+            else if (walker && walker.mode == Mode.Water && self.hasEffectiveAuthority && !self.isFlying)
+            {
+                // On water: the ground's grip along the surface, and nothing pulls them under it.
+                Vector3 target = self.moveDirection * self.walkSpeed;
+                Vector3 along = Vector3.MoveTowards(new Vector3(before.x, 0f, before.z),
+                    new Vector3(target.x, 0f, target.z), walker.body.acceleration * deltaTime);
+                currentVelocity = new Vector3(along.x, Mathf.Max(currentVelocity.y, 0f), along.z);
+                self.velocity = currentVelocity;
             }
         }
 
@@ -103,6 +115,7 @@ namespace SurvivorFramework.Movement
             inputBank = GetComponent<InputBankTest>();
             modelLocator = GetComponent<ModelLocator>();
             if (worldMask == 0) worldMask = (int)LayerIndex.world.mask;
+            if (waterMask == 0) waterMask = (int)LayerIndex.water.mask;
         }
 
         bool HasAuthority => body && body.hasEffectiveAuthority;
@@ -170,6 +183,15 @@ namespace SurvivorFramework.Movement
                 runOnGrace = 0.35f;
                 motor.Motor.ForceUnground(0.1f);
                 wallVelocity = Vector3.up * Mathf.Max(2f, body.moveSpeed * runSpeedMult * 0.6f) - runNormal * stickSpeed;
+            }
+            else if (waterEnabled && motor.velocity.y <= 0f && FindWater(out float waterY))
+            {
+                StandOnWater(waterY);
+            }
+            else if (mode == Mode.Water)
+            {
+                // Jumped, or walked off the water.
+                Detach(motor.velocity);
             }
         }
 
@@ -499,6 +521,38 @@ namespace SurvivorFramework.Movement
             }
 
             return false;
+        }
+
+        /// <summary>
+        /// A water surface at or just below the feet: between the middle of the body and a little
+        /// under the feet.
+        /// </summary>
+        bool FindWater(out float surfaceY)
+        {
+            surfaceY = 0f;
+            if (!Physics.Raycast(Center, Vector3.down, out var hit, motor.capsuleHeight * 0.5f + attachProbeExtra,
+                    waterMask, QueryTriggerInteraction.Collide) || hit.normal.y < FloorNormalY) return false;
+            surfaceY = hit.point.y;
+            return true;
+        }
+
+        /// <summary>
+        /// Puts the feet on the water surface. Stepping onto it counts as landing.
+        /// </summary>
+        void StandOnWater(float surfaceY)
+        {
+            if (mode != Mode.Water)
+            {
+                mode = Mode.Water;
+                surfaceNormal = Vector3.up;
+                motor.jumpCount = 0;
+                // Off any bottom under the water, so the motor doesn't hold them down to it.
+                motor.Motor.ForceUnground(0.1f);
+                Broadcast();
+            }
+            Vector3 p = motor.Motor.TransientPosition;
+            p.y += surfaceY - (Center.y - motor.capsuleHeight * 0.5f);
+            motor.Motor.SetPosition(p);
         }
 
         bool WallStillThere(out Vector3 normal)

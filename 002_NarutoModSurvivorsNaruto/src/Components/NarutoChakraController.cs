@@ -90,6 +90,7 @@ public class NarutoChakraController : MonoBehaviour
             walker.runSpeedMult = NarutoTuning.WallRunSpeedMult.Value;
             walker.climbBoostMult = NarutoTuning.WallClimbBoostMult.Value;
             walker.maxSlideSeconds = NarutoTuning.WallMaxSlideSeconds.Value;
+            walker.waterEnabled = NarutoTuning.WaterEnabled.Value;
         }
 
         NarutoSurvivor.ApplySkillTuning();

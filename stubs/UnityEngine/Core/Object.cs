@@ -38,7 +38,12 @@ namespace UnityEngine
         // Destroy is carried out at the end of the frame (or t seconds later); DestroyImmediate at once.
         public static void Destroy(Object obj, float t = 0f) { if (obj) StandInHost.QueueDestroy(obj, Time.time + t); }
         public static void DestroyImmediate(Object obj) { if (obj) StandInHost.DestroyNow(obj); }
-        public static void DontDestroyOnLoad(Object target) { }
+        // Kept across StandInHost.Reset (the stand-in's scene change), as Unity keeps it across scene loads.
+        public static void DontDestroyOnLoad(Object target)
+        {
+            var go = target as GameObject ?? (target is Component c ? c.gameObject : null);
+            if (go) StandInHost.kept.Add(go);
+        }
 
         public static T[] FindObjectsOfType<T>() where T : Object
         {

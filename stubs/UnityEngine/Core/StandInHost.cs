@@ -43,11 +43,14 @@ namespace UnityEngine
             Input.StandInNextFrame();
         }
 
-        // Destroys every scene object (prefabs stay).
+        internal static readonly HashSet<GameObject> kept = new HashSet<GameObject>();
+
+        // Destroys every scene object (prefabs and DontDestroyOnLoad objects stay).
         public static void Reset()
         {
+            ProcessDestroyQueue();   // the destroys already due (e.g. made while loading content) still happen
             foreach (var go in objects.ToArray())
-                if (!go.destroyed && !go.isPrefab && go.transform.parent == null) DestroyNow(go);
+                if (!go.destroyed && !go.isPrefab && go.transform.parent == null && !kept.Contains(go)) DestroyNow(go);
             destroyQueue.Clear();
             coroutines.Clear();
         }

@@ -1,5 +1,6 @@
 // Stand-in for Unity (IMGUI: GUI, GUIStyle, GUIContent, GUIUtility, GUISkin), written for this project from its callers.
-// Nothing is drawn: the calls are accepted and the state they set (colour, matrix) is kept.
+// Nothing is drawn: the calls are accepted and the state they set (colour, matrix) is kept; label texts are recorded
+// (StandInLabels) so the host can read what a frame's IMGUI showed.
 using System.Text.RegularExpressions;
 
 namespace UnityEngine
@@ -14,7 +15,8 @@ namespace UnityEngine
         public static Matrix4x4 matrix = Matrix4x4.identity;
         public static GUISkin skin = new GUISkin();
 
-        public static void Label(Rect position, string text, GUIStyle style) { }
+        public static readonly System.Collections.Generic.List<string> StandInLabels = new System.Collections.Generic.List<string>();
+        public static void Label(Rect position, string text, GUIStyle style) { if (StandInLabels.Count < 10000) StandInLabels.Add(text); }
         public static void DrawTexture(Rect position, Texture image) { }
     }
 

@@ -180,6 +180,24 @@ namespace NarutoMod.Tests
         }
 
         // job 36
+        // job 37 (Charge order)
+        [Fact]
+        public void ClonesToldToChargeAddChakra()
+        {
+            var body = WithClones(2);
+            var pool = body.GetComponent<ResourcePool>();
+            pool.TrySpend(60f);
+            float before = pool.current;
+            Host.Step(1f);
+            float idleGain = pool.current - before;
+            body.GetComponent<NarutoCloneController>().Issue(CloneCommand.Charge, false);
+            Host.Step(0.3f);
+            Assert.All(ClonesOf(body), m => Assert.IsType<CloneChargeChakra>(Host.Machine(m.GetBody(), "Weapon").state));
+            before = pool.current;
+            Host.Step(1f);
+            Assert.InRange(pool.current - before - idleGain, 2f * NarutoTuning.ChakraChargeCloneRate.Value - 0.2f, 2f * NarutoTuning.ChakraChargeCloneRate.Value + 0.2f);
+        }
+
         [Fact]
         public void HoldingXSummonsClonesByHoldTimeForChakra()
         {

@@ -16,17 +16,10 @@ namespace NarutoMod.Tests
 {
     public class AvatarCloneTests
     {
-        static CharacterBody Ready()
-        {
-            var body = Host.Start();
-            Host.Until(() => Host.Machine(body, "Body").state is NarutoMain, 3f);
-            return body;
-        }
-
         /// <summary>Naruto already in the avatar of this version (4 Kurama, 5 Six Paths), chakra full.</summary>
         static CharacterBody InAvatar(int version)
         {
-            var body = Ready();
+            var body = Host.Ready();
             for (int f = 4; f <= version; f++) body.GetComponent<MasteryTracker>().Unlock(f, 1);
             Host.Step(Host.Frame);
             body.GetComponent<ResourcePool>().Add(1000f);
@@ -50,7 +43,7 @@ namespace NarutoMod.Tests
 
         static CharacterBody WithClones(int n)
         {
-            var body = Ready();
+            var body = Host.Ready();
             NarutoClones.RequestSummon(body, n, 0f);
             Host.Step(0.1f);
             return body;
@@ -60,7 +53,7 @@ namespace NarutoMod.Tests
         [Fact]
         public void HoldingGChargesIntoTheAvatarAndTappingGLeavesIt()
         {
-            var body = Ready();
+            var body = Host.Ready();
             body.GetComponent<MasteryTracker>().Unlock(4, 1);
             var pool = body.GetComponent<ResourcePool>();
             var avatar = NarutoKuramaAvatar.Of(body.gameObject);
@@ -201,7 +194,7 @@ namespace NarutoMod.Tests
         [Fact]
         public void HoldingXSummonsClonesByHoldTimeForChakra()
         {
-            var body = Ready();
+            var body = Host.Ready();
             var pool = body.GetComponent<ResourcePool>();
             float before = pool.current;
             Host.Hold(KeyCode.X);
@@ -276,7 +269,7 @@ namespace NarutoMod.Tests
         [Fact]
         public void SummonStopsAtTheCap()
         {
-            var body = Ready();
+            var body = Host.Ready();
             var pool = body.GetComponent<ResourcePool>();
             float before = pool.current;
             Host.Hold(KeyCode.X);
@@ -291,7 +284,7 @@ namespace NarutoMod.Tests
         [Fact]
         public void SummonRefusedByTheGlobalCapIsRefunded()
         {
-            var body = Ready();
+            var body = Host.Ready();
             var pool = body.GetComponent<ResourcePool>();
             Host.Set("Clone", "Global Cap", "1");
             try

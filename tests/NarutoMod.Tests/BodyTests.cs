@@ -20,8 +20,7 @@ namespace NarutoMod.Tests
         // A fresh Naruto in his main state, never critting (so damage compares exactly).
         static CharacterBody Ready()
         {
-            var body = Host.Start();
-            Assert.True(Host.Until(() => Host.Machine(body, "Body").state is NarutoMain, 1f));
+            var body = Host.Ready();
             body.baseCrit = body.levelCrit = 0f;
             body.RecalculateStats();
             return body;

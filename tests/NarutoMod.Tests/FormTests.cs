@@ -16,13 +16,6 @@ namespace NarutoMod.Tests
 {
     public class FormTests
     {
-        static CharacterBody Ready()
-        {
-            var body = Host.Start();
-            Assert.True(Host.Until(() => Host.Machine(body, "Body").state is NarutoMain, 3f));
-            return body;
-        }
-
         static ResourcePool Pool(CharacterBody b) => b.GetComponent<ResourcePool>();
         static MasteryTracker Mastery(CharacterBody b) => b.GetComponent<MasteryTracker>();
         static FormController Forms(CharacterBody b) => b.GetComponent<FormController>();
@@ -73,7 +66,7 @@ namespace NarutoMod.Tests
         [Fact] // job 14
         public void ChakraPoolGrowsWithMasteryReservesForClonesAndPaysAndLeeches()
         {
-            var body = Ready();
+            var body = Host.Ready();
             var pool = Pool(body);
             Assert.Equal(100f, pool.max, 3);
             Assert.Equal(pool.max, pool.current, 3);
@@ -109,7 +102,7 @@ namespace NarutoMod.Tests
         [Fact] // job 15
         public void HoldingCChargesChakraSlowerWithSkillsBlocked()
         {
-            var body = Ready();
+            var body = Host.Ready();
             var pool = Pool(body);
             pool.TrySpend(80f);
             float speed = body.moveSpeed;
@@ -136,7 +129,7 @@ namespace NarutoMod.Tests
         [Fact] // job 16
         public void FormTimeAndKillsEarnThatFormsXp()
         {
-            var body = Ready();
+            var body = Host.Ready();
             EnterForm(body, 2);
             var mastery = Mastery(body);
             float baseXp = mastery.GetXpFraction(0);
@@ -155,7 +148,7 @@ namespace NarutoMod.Tests
         [Fact] // job 17
         public void MasteryUnlocksSageAndFTapsInAndOutWithItsBonuses()
         {
-            var body = Ready();
+            var body = Host.Ready();
             var mastery = Mastery(body);
             WithConfig("Mastery", "Xp Per Kill", "1000", () => { mastery.ReceiveKillCredit(false, false); mastery.ReceiveKillCredit(false, false); });
             Assert.True(mastery.totalMastery >= 6); // 2000 xp: base level 7
@@ -187,7 +180,7 @@ namespace NarutoMod.Tests
         [Fact] // job 18
         public void FormTechniquePaysItsCostShowsItsIconAndCoolsDown()
         {
-            var body = Ready();
+            var body = Host.Ready();
             EnterForm(body, 1);
             Host.Enemy(new Vector3(0f, 0f, 4f), 100000f); // something to dash into, so the technique ends
             var ability = NarutoFormAbility.Of(body.gameObject);
@@ -213,7 +206,7 @@ namespace NarutoMod.Tests
         [Fact] // job 19
         public void NineTailsRasenganDashesIntoTheEnemy()
         {
-            var body = Ready();
+            var body = Host.Ready();
             EnterForm(body, 1);
             var enemy = Host.Enemy(new Vector3(0f, 0f, 6f), 100000f);
             CastTechnique(body, 0.6f);
@@ -224,7 +217,7 @@ namespace NarutoMod.Tests
         [Fact] // job 20
         public void SageBigBallRasenganSpawnsPuppetsAndHits()
         {
-            var body = Ready();
+            var body = Host.Ready();
             EnterForm(body, 2);
             var enemy = Host.Enemy(new Vector3(0f, 0f, 6f), 100000f);
             CastTechnique(body, 0.1f);
@@ -237,7 +230,7 @@ namespace NarutoMod.Tests
         [Fact] // job 21
         public void TailedBeastRasenganFlashStepsToAFarEnemy()
         {
-            var body = Ready();
+            var body = Host.Ready();
             EnterForm(body, 3);
             var enemy = Host.Enemy(new Vector3(0f, 0f, 30f), 100000f);
             EffectManager.StandInSpawned.Clear();
@@ -251,7 +244,7 @@ namespace NarutoMod.Tests
         [Fact] // job 22
         public void TailedBeastBallRaisesTheHeadAndFiresTheBall()
         {
-            var body = Ready();
+            var body = Host.Ready();
             EnterForm(body, 4);
             var enemy = Host.Enemy(new Vector3(0f, 0f, 12f), 100000f);
             CastTechnique(body, 1f);
@@ -262,7 +255,7 @@ namespace NarutoMod.Tests
         [Fact] // job 23
         public void SixPathsBarrageFansPuppetsAndThrowsNineShuriken()
         {
-            var body = Ready();
+            var body = Host.Ready();
             for (int f = 1; f <= 4; f++) Mastery(body).Unlock(f, 1); // total 6: pool 175 covers the cost 160
             EnterForm(body, 5);
             var enemy = Host.Enemy(new Vector3(0f, 0f, 12f), 100000f);
@@ -274,7 +267,7 @@ namespace NarutoMod.Tests
         [Fact] // job 24
         public void FormChangeSwapsMaterialsMeshGroupsAndBursts()
         {
-            var body = Ready();
+            var body = Host.Ready();
             var model = body.modelLocator.modelTransform.GetComponent<CharacterModel>();
             Material Mat(string r) => model.baseRendererInfos.First(i => i.renderer.name == r).defaultMaterial;
             GameObject Part(string r) => model.baseRendererInfos.First(i => i.renderer.name == r).renderer.gameObject;
@@ -304,7 +297,7 @@ namespace NarutoMod.Tests
         [Fact] // job 25
         public void SageSensingOutlinesEnemiesInRange()
         {
-            var body = Ready();
+            var body = Host.Ready();
             Renderer near = Outlinable(new Vector3(0f, 0f, 20f)), far = Outlinable(new Vector3(0f, 0f, 80f));
             int nearMats = near.sharedMaterials.Length;
             EnterForm(body, 2);
@@ -321,7 +314,7 @@ namespace NarutoMod.Tests
         [Fact] // ResourcePool: a reserve locks capacity and clamps current; a pool without authority neither spends nor gains
         public void PoolReserveAndAuthority()
         {
-            var body = Ready();
+            var body = Host.Ready();
             var pool = Pool(body);
             pool.reserveProvider = () => 30f;
             Host.Step(Host.Frame);
@@ -348,7 +341,7 @@ namespace NarutoMod.Tests
             WithConfig("Mastery", "Xp Per Second", "0", () =>
             WithConfig("Mastery", "Xp Per Kill", xp.ToString(System.Globalization.CultureInfo.InvariantCulture), () =>
             {
-                var body = Ready();
+                var body = Host.Ready();
                 Mastery(body).ReceiveKillCredit(false, false);
                 Assert.Equal(level, Mastery(body).GetLevel(0));
             }));
@@ -370,7 +363,7 @@ namespace NarutoMod.Tests
             WithConfig("Mastery", "Xp Per Second", "0", () =>
             WithConfig("Mastery", "Xp Per Kill", (total - 1).ToString(), () =>
             {
-                var body = Ready();
+                var body = Host.Ready();
                 var mastery = Mastery(body);
                 mastery.ReceiveKillCredit(false, false);
                 Host.Step(Host.Frame * 2);
@@ -386,7 +379,7 @@ namespace NarutoMod.Tests
         [InlineData(20, 0f)]
         public void FormDrainFallsWithFormLevel(int level, float drain)
         {
-            var body = Ready();
+            var body = Host.Ready();
             Mastery(body).Unlock(2, level);
             WithConfig("Form", "Chakra Regen In Forms", "false", () =>
             {
@@ -401,13 +394,13 @@ namespace NarutoMod.Tests
         [Fact] // running dry ends a draining form; a form with no drain left stays
         public void FormAutoExitsWhenChakraRunsOut()
         {
-            var body = Ready();
+            var body = Host.Ready();
             WithConfig("Form", "Chakra Regen In Forms", "false", () =>
             {
                 EnterForm(body, 2);
                 Pool(body).TrySpend(Pool(body).current - 1f);
                 Assert.True(Host.Until(() => Forms(body).ActiveForm == 0, 0.5f));
-                var b2 = Ready();
+                var b2 = Host.Ready();
                 Mastery(b2).Unlock(2, 15);
                 EnterForm(b2, 2);
                 Pool(b2).TrySpend(Pool(b2).current);

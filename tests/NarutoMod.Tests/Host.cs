@@ -63,6 +63,14 @@ namespace NarutoMod.Tests
             return Player.GetBody();
         }
 
+        /// <summary>Start, then wait out the spawn until the body is in its main state.</summary>
+        public static CharacterBody Ready()
+        {
+            var body = Start();
+            Assert.True(Until(() => Machine(body, "Body").state is NarutoMod.Survivors.Naruto.SkillStates.NarutoMain, 3f));
+            return body;
+        }
+
         public static GameObject Box(string name, Vector3 center, Vector3 size, int layer)
         {
             var go = new GameObject(name) { layer = layer };

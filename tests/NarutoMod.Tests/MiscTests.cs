@@ -24,13 +24,6 @@ namespace NarutoMod.Tests
 {
     public class MiscTests
     {
-        static CharacterBody Ready()
-        {
-            var body = Host.Start();
-            Assert.True(Host.Until(() => Host.Machine(body, "Body").state is NarutoMain, 3f));
-            return body;
-        }
-
         static void EnterForm(CharacterBody body, int form)
         {
             body.GetComponent<NarutoFormController>().Unlock(form);
@@ -60,7 +53,7 @@ namespace NarutoMod.Tests
         [Fact]
         public void DisguiseCopiesTheTargetAndAnAttackBreaksItWithAnAmbush()
         {
-            var body = Ready();
+            var body = Host.Ready();
             var enemy = Monster(new Vector3(0f, 0f, 2.5f));
             var pool = body.GetComponent<ResourcePool>();
             pool.Add(pool.max);
@@ -88,7 +81,7 @@ namespace NarutoMod.Tests
         [Fact]
         public void NineTailsRevivesOnceIntoFormOneThenDeathIsFinal()
         {
-            var body = Ready();
+            var body = Host.Ready();
             var master = body.master;
             body.healthComponent.Suicide();
             Assert.True(Host.Until(() => master.GetBody() && master.GetBody() != body, 4f));
@@ -107,7 +100,7 @@ namespace NarutoMod.Tests
         [Fact]
         public void CameraZoomPullsBackForTheAvatarCappedByAvatarCameraMax()
         {
-            var body = Ready();
+            var body = Host.Ready();
             var ctp = body.GetComponent<CameraTargetParams>();
             Vector3 normal = ctp.currentCameraParamsData.idealLocalCameraPos.value;
             try
@@ -129,7 +122,7 @@ namespace NarutoMod.Tests
         [Fact]
         public void HudShowsTheChakraRowFormAndCloneIconsAndTheStatusLine()
         {
-            var body = Ready();
+            var body = Host.Ready();
             EnterForm(body, 1);
             Host.Step(0.1f);
             var pool = body.GetComponent<ResourcePool>();
@@ -184,7 +177,7 @@ namespace NarutoMod.Tests
         [Fact]
         public void ChakraAuraBurnsWhileChargingAndTakesTheFormPalette()
         {
-            var body = Ready();
+            var body = Host.Ready();
             Assert.Equal(0f, FlameRate(body));
             Host.Hold(KeyCode.C);
             Host.Step(0.5f);
@@ -223,7 +216,7 @@ namespace NarutoMod.Tests
         [Fact]
         public void WallFeetGlowCirclesTheSolesOnAWall()
         {
-            var body = Ready();
+            var body = Host.Ready();
             var smr = Model(body).Find("meshNarutoBody").GetComponent<SkinnedMeshRenderer>();
             smr.sharedMesh = FeetMesh(smr, new[] { "bone_Head", "bone_LeftAnkle", "bone_LeftToe", "bone_RightAnkle", "bone_RightToe" });
             var line = body.GetComponentsInChildren<LineRenderer>(true).First(l => l.name == "NarutoSoleLine");
@@ -241,7 +234,7 @@ namespace NarutoMod.Tests
         [Fact]
         public void CloakClothAndSpringBonesWorkOnTheModel()
         {
-            var body = Ready();
+            var body = Host.Ready();
             var model = Model(body);
             var bones = model.GetComponents<DynamicBone>();
             var cloak = bones.First(d => d.m_Root.name.StartsWith("cs_"));
@@ -270,7 +263,7 @@ namespace NarutoMod.Tests
         [Fact]
         public void LoadoutSkinSwitchesTheWearableMeshes()
         {
-            Ready();
+            Host.Ready();
             var prefab = BodyCatalog.FindBodyPrefab("NarutoBody");
             var skins = Model(prefab.GetComponent<CharacterBody>()).GetComponent<ModelSkinController>().skins;
             Assert.Equal(new[] { "DEFAULT_SKIN", "SKIN_DMG_NAME", "SKIN_WRAP_NAME", "SKIN_SAGE_NAME" }, skins.Select(s => s.nameToken.Replace(NarutoSurvivor.NARUTO_PREFIX, "")).ToArray());
@@ -289,7 +282,7 @@ namespace NarutoMod.Tests
         [Fact]
         public void EachNetworkMessageArrivesAndActs()
         {
-            var body = Ready();
+            var body = Host.Ready();
             var id = body.netId;
             var pool = body.GetComponent<ResourcePool>();
             var mastery = body.GetComponent<MasteryTracker>();
@@ -321,7 +314,7 @@ namespace NarutoMod.Tests
         [Fact]
         public void LiveTuningReachesSkillDefsStatsAndTooltips()
         {
-            var body = Ready();
+            var body = Host.Ready();
             try
             {
                 Host.Set("Rasengan", "Cost", "35");
@@ -337,7 +330,7 @@ namespace NarutoMod.Tests
         [Fact]
         public void TokensAreRebuiltWithTheKeyBinds()
         {
-            Ready();
+            Host.Ready();
             string token = NarutoSurvivor.NARUTO_PREFIX + "DESCRIPTION";
             Assert.Equal("Naruto", Language.GetString(NarutoSurvivor.NARUTO_PREFIX + "NAME"));
             Assert.Contains("Hold <style=cIsUtility>X</style> to summon shadow clones", Language.GetString(token));
@@ -352,7 +345,7 @@ namespace NarutoMod.Tests
         [Fact]
         public void MonsterNarutoMasterFightsAnEnemyOfTheOtherTeam()
         {
-            var player = Ready();
+            var player = Host.Ready();
             var prefab = RoR2.ContentManagement.ContentManager.StandInPacks.SelectMany(p => p.masterPrefabs).First(m => m.name == "NarutoMonsterMaster");
             Assert.Equal(5, prefab.GetComponents<RoR2.CharacterAI.AISkillDriver>().Length);
             var master = UnityEngine.Object.Instantiate(prefab).GetComponent<CharacterMaster>();
@@ -367,7 +360,7 @@ namespace NarutoMod.Tests
         [Fact]
         public void AnimSyncPlaysTheChargePoseAndSendsIt()
         {
-            var body = Ready();
+            var body = Host.Ready();
             var animator = Model(body).GetComponent<Animator>();
             NetworkingAPI.StandInDelivered.Clear();
             Host.Hold(KeyCode.C);

@@ -18,13 +18,6 @@ namespace NarutoMod.Tests
     {
         static readonly Vector3 Left = -Vector3.right;
 
-        static CharacterBody Ready()
-        {
-            var body = Host.Start();
-            Host.Until(() => Host.Machine(body, "Body").state is NarutoMain, 3f);
-            return body;
-        }
-
         /// <summary>Runs at the wall (+x) until the walker holds it.</summary>
         static SurfaceWalker RunOntoWall(CharacterBody body)
         {
@@ -55,7 +48,7 @@ namespace NarutoMod.Tests
         [Fact]
         public void RunningIntoTheWallWalksUpItTiltsTheModelAndSyncs()
         {
-            var body = Ready();
+            var body = Host.Ready();
             NetworkingAPI.StandInDelivered.Clear();
             var walker = RunOntoWall(body);
             Assert.True(Vector3.Dot(walker.surfaceNormal, Left) > 0.9f);
@@ -69,7 +62,7 @@ namespace NarutoMod.Tests
         [Fact]
         public void RisingIntoACeilingHoldsOnToIt()
         {
-            var body = Ready();
+            var body = Host.Ready();
             Host.Box("Ceiling", new Vector3(0f, 4.5f, 0f), new Vector3(10f, 1f, 10f), LayerIndex.world.intVal);
             var walker = body.GetComponent<SurfaceWalker>();
             Host.Tap(KeyCode.Space);
@@ -84,7 +77,7 @@ namespace NarutoMod.Tests
         [Fact]
         public void HoldingJumpChargesALeap()
         {
-            var body = Ready();
+            var body = Host.Ready();
             Host.Hold(KeyCode.Space);
             Host.Step(0.6f);
             Assert.True(body.characterMotor.isGrounded, "charging stays on the ground");
@@ -98,7 +91,7 @@ namespace NarutoMod.Tests
         [Fact]
         public void TappingJumpOnTheWallFlipsOffIt()
         {
-            var body = Ready();
+            var body = Host.Ready();
             var walker = RunOntoWall(body);
             Host.Release(KeyCode.W);
             Host.Tap(KeyCode.Space);
@@ -110,7 +103,7 @@ namespace NarutoMod.Tests
         [Fact]
         public void SecondJumpInTheAirSpins()
         {
-            var body = Ready();
+            var body = Host.Ready();
             Host.Tap(KeyCode.Space);
             Host.Step(0.3f);
             Assert.False(body.characterMotor.isGrounded);
@@ -124,7 +117,7 @@ namespace NarutoMod.Tests
         [Fact]
         public void ClonesLeapWhenTheOwnerLeaps()
         {
-            var body = Ready();
+            var body = Host.Ready();
             Assert.Equal(1, NarutoClones.ServerSummon(body, 1));
             var clones = new List<CharacterMaster>();
             NarutoClones.ClonesOf(body.master, clones);
@@ -142,7 +135,7 @@ namespace NarutoMod.Tests
 
         static CharacterBody Flying()
         {
-            var body = Ready();
+            var body = Host.Ready();
             body.GetComponent<FormController>().Request(5);
             Host.Step(Host.Frame);
             Host.Tap(KeyCode.Space);
@@ -190,7 +183,7 @@ namespace NarutoMod.Tests
         [InlineData(false)]
         public void WaterHoldsTheBodyOnlyWhenEnabled(bool enabled)
         {
-            var body = Ready();
+            var body = Host.Ready();
             Pool();
             Host.Set("Water", "Enabled", enabled ? "true" : "false");
             try
@@ -218,7 +211,7 @@ namespace NarutoMod.Tests
         [InlineData(true)]
         public void LeavingTheWaterByJumpOrEdge(bool jump)
         {
-            var body = Ready();
+            var body = Host.Ready();
             Pool();
             var walker = body.GetComponent<SurfaceWalker>();
             body.characterMotor.Motor.SetPosition(new Vector3(-38.5f, 1f, 0f));
@@ -248,7 +241,7 @@ namespace NarutoMod.Tests
         [InlineData(false)]
         public void AttachesToTheWallOnlyWhenWallsAreEnabled(bool enabled)
         {
-            var body = Ready();
+            var body = Host.Ready();
             Host.Set("Wall", "Enabled", enabled ? "true" : "false");
             try
             {
@@ -266,7 +259,7 @@ namespace NarutoMod.Tests
         [Fact]
         public void JumpOffDetachesOnceAndLeavesAnAirJump()
         {
-            var body = Ready();
+            var body = Host.Ready();
             var walker = RunOntoWall(body);
             Assert.Equal(0, body.characterMotor.jumpCount);
             Assert.True(walker.JumpOff());
@@ -278,7 +271,7 @@ namespace NarutoMod.Tests
         [Fact]
         public void ClimbingOverTheTopOfAWallLetsGo()
         {
-            var body = Ready();
+            var body = Host.Ready();
             Host.Box("LowWall", new Vector3(-4f, 1.5f, 0f), new Vector3(1f, 3f, 30f), LayerIndex.world.intVal);
             var walker = body.GetComponent<SurfaceWalker>();
             CameraRigController.StandInAimDirection = Left;

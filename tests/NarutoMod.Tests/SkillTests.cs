@@ -18,13 +18,6 @@ namespace NarutoMod.Tests
     // and the rules they rest on.
     public class SkillTests
     {
-        static CharacterBody Ready()
-        {
-            var body = Host.Start();
-            Assert.True(Host.Until(() => Host.Machine(body, "Body").state is NarutoMain, 3f));
-            return body;
-        }
-
         static void Equip(GenericSkill slot, string skillName) =>
             slot.SetBaseSkill(slot.skillFamily.variants.First(v => v.skillDef.skillName == skillName).skillDef);
 
@@ -47,7 +40,7 @@ namespace NarutoMod.Tests
         [Fact]
         public void RasenganChargesDashesGrindsAndFinishesWithABlast()
         {
-            var body = Ready();
+            var body = Host.Ready();
             var weapon = Host.Machine(body, "Weapon");
             var pool = body.GetComponent<ResourcePool>();
             var enemy = Host.Enemy(new Vector3(0f, 0f, 10f), 1e6f);
@@ -71,7 +64,7 @@ namespace NarutoMod.Tests
         [Fact]
         public void RasenganPressedAgainDuringTheDashFizzlesOnTheGround()
         {
-            var body = Ready();
+            var body = Host.Ready();
             var weapon = Host.Machine(body, "Weapon");
             var enemy = Host.Enemy(new Vector3(0f, 0f, 15f), 1e6f);
             Host.Tap(KeyCode.Mouse1);
@@ -91,7 +84,7 @@ namespace NarutoMod.Tests
         [InlineData(3, true)]
         public void DodgeSpendsChakraAndDashesBackwardsWithAYellowFlashFromForm3(int form, bool flash)
         {
-            var body = Ready();
+            var body = Host.Ready();
             body.GetComponent<FormController>().ApplyServer(form);
             Host.Step(Host.Frame);
             var pool = body.GetComponent<ResourcePool>();
@@ -114,7 +107,7 @@ namespace NarutoMod.Tests
         [InlineData(false)]
         public void DodgeOnAWallGlidesAlongItWithInputAndPushesOffWithout(bool glide)
         {
-            var body = Ready();
+            var body = Host.Ready();
             var walker = body.GetComponent<SurvivorFramework.Movement.SurfaceWalker>();
             body.transform.position = new Vector3(6f, 1f, 0f);
             CameraRigController.StandInAimDirection = Vector3.right;              // facing the wall at x = 7.5
@@ -136,7 +129,7 @@ namespace NarutoMod.Tests
         [Fact]
         public void SubstitutionNegatesTheNextHitSwapsAndStartsItsCooldownAtTheSwap()
         {
-            var body = Ready();
+            var body = Host.Ready();
             var utility = body.skillLocator.utility;
             Equip(utility, "NarutoSubstitution");
             Host.Tap(KeyCode.LeftShift);
@@ -165,7 +158,7 @@ namespace NarutoMod.Tests
         [Fact]
         public void RasenshurikenThrownFollowsTheAimAndDetonatesOnPressIntoATickingBlast()
         {
-            var body = Ready();
+            var body = Host.Ready();
             var weapon = Host.Machine(body, "Weapon");
             var enemy = Host.Enemy(new Vector3(5f, 0f, 14f), 1e6f);
             using var log = new HitLog(enemy.healthComponent);
@@ -196,7 +189,7 @@ namespace NarutoMod.Tests
         [Fact]
         public void ExplosiveKunaiFliesAndExplodesOnTheEnemy()
         {
-            var body = Ready();
+            var body = Host.Ready();
             Equip(body.skillLocator.special, "NarutoExplosiveKunai");
             var enemy = Host.Enemy(new Vector3(0f, 0f, 20f), 1e6f);
             using var log = new HitLog(enemy.healthComponent);
@@ -211,7 +204,7 @@ namespace NarutoMod.Tests
         [Fact]
         public void KunaiThrowSpendsOneOfThreeChargesPerThrowAndHitsOneTarget()
         {
-            var body = Ready();
+            var body = Host.Ready();
             var special = body.skillLocator.special;
             Equip(special, "NarutoKunai");
             Assert.Equal(NarutoTuning.ThrowCharges.Value, special.stock);
@@ -233,7 +226,7 @@ namespace NarutoMod.Tests
         [Fact]
         public void RasenganMaxChargeAndSizeGrowWithChargeAndTotalMastery()
         {
-            var body = Ready();
+            var body = Host.Ready();
             var chakra = body.GetComponent<NarutoChakraController>();
             float rate = NarutoTuning.RasenganSizeGrowthRate.Value, maxSize = NarutoTuning.RasenganMaxSize.Value;
             Assert.Equal(Mathf.Log(maxSize) / rate, RasenganCharge.MaxChargeFor(chakra), 3);  // total mastery 1
@@ -254,7 +247,7 @@ namespace NarutoMod.Tests
         [InlineData(1f, 10f, 10f)]     // short pool: not ready, nothing spent
         public void ResourceSkillCostUsesTheMultiplierAndAShortPoolIsNotReady(float mult, float have, float left)
         {
-            var body = Ready();
+            var body = Host.Ready();
             var pool = body.GetComponent<ResourcePool>();
             pool.TrySpend(pool.current - have);
             var saved = ResourceSkillDef.costMultiplier;
@@ -274,7 +267,7 @@ namespace NarutoMod.Tests
         [InlineData(false)]
         public void SubstitutionNegatesDamageOverTimeOnlyWhenConfigured(bool negateDot)
         {
-            var body = Ready();
+            var body = Host.Ready();
             Equip(body.skillLocator.utility, "NarutoSubstitution");
             Host.Set("Substitution", "Negate Damage Over Time", negateDot.ToString());
             try

@@ -146,6 +146,7 @@ namespace NarutoMod.Tests
             float moved = Vector3.Distance(from, body.footPosition);
             Assert.InRange(moved, NarutoTuning.SubTeleportMinDist.Value - 0.5f, NarutoTuning.SubTeleportMaxDist.Value + 0.5f);
             Assert.True(body.HasBuff(RoR2Content.Buffs.HiddenInvincibility));
+            Assert.Contains(StandInHost.SceneObjects, g => g.name == "SubstitutionLog" && Vector3.Distance(g.transform.position, from) < 1f);
             Host.Step(1f);
             Assert.True(utility.rechargeStopwatch > 0.9f);
             Host.Step(1f);

@@ -114,6 +114,15 @@ namespace SurvivorFramework.Defense
         internal void OnSwapped(Vector3 destination)
         {
             armed = false;
+            if (body)
+            {
+                // The log left where the body stood: a plain capsule lying on its side, gone after two seconds.
+                GameObject log = GameObject.CreatePrimitive(PrimitiveType.Capsule);
+                log.name = "SubstitutionLog";
+                Destroy(log.GetComponent<Collider>());
+                log.transform.SetPositionAndRotation(body.footPosition + Vector3.up * 0.3f, Quaternion.Euler(0f, 0f, 90f));
+                Destroy(log, 2f);
+            }
             if (!body || !body.hasEffectiveAuthority)
             {
                 return;

@@ -23,13 +23,13 @@ namespace Example
     {
         const float Frame = 1f / 60f;
         static BaseUnityPlugin plugin;
-        static CharacterMaster player;
+        internal static CharacterMaster player;
         static int enemyCount;
 
         static void Main()
         {
             BuildScene();
-            LoadPlugin();
+            plugin = LoadPlugin(Path.Combine(Directory.GetCurrentDirectory(), "BepInEx", "config"));
             RoR2.ContentManagement.ContentManager.StandInLoadAll();
             SpawnPlayer();
             // the spawn-in plays out before the player gets control, as in the game
@@ -58,7 +58,7 @@ namespace Example
             new GameObject("Stage").AddComponent<Stage>();
         }
 
-        static void Box(string name, Vector3 center, Vector3 size, int layer)
+        internal static void Box(string name, Vector3 center, Vector3 size, int layer)
         {
             var go = new GameObject(name) { layer = layer };
             go.transform.position = center;
@@ -66,17 +66,17 @@ namespace Example
         }
 
         // BepInEx's chain loader: find the plug-in class, put it on a kept object; AddComponent runs its Awake.
-        static void LoadPlugin()
+        internal static BaseUnityPlugin LoadPlugin(string configPath)
         {
-            Paths.ConfigPath = Path.Combine(Directory.GetCurrentDirectory(), "BepInEx", "config");
+            Paths.ConfigPath = configPath;
             Type type = Assembly.Load("NarutoMod").GetTypes()
                 .First(x => x.IsSubclassOf(typeof(BaseUnityPlugin)) && !x.IsAbstract && x.IsDefined(typeof(BepInPlugin), false));
             var manager = new GameObject("BepInEx_Manager");
             UnityEngine.Object.DontDestroyOnLoad(manager);
-            plugin = (BaseUnityPlugin)manager.AddComponent(type);
+            return (BaseUnityPlugin)manager.AddComponent(type);
         }
 
-        static void SpawnPlayer()
+        internal static HUD SpawnPlayer()
         {
             GameObject prefab = BodyCatalog.FindBodyPrefab("NarutoBody") ?? throw new InvalidOperationException("NarutoBody is not in the body catalog");
             var masterObject = new GameObject("PlayerMaster");
@@ -99,6 +99,7 @@ namespace Example
             rig.hud = hud;
             rig.localUserViewer = user;
             user.cameraRigController = rig;
+            return hud;
         }
 
         static void Step(float seconds)
@@ -153,7 +154,9 @@ namespace Example
                     break;
                 case "enemy":
                     Need(t, 4, "enemy X Y Z [HP]");
-                    Enemy(new Vector3(F(t[1]), F(t[2]), F(t[3])), t.Length > 4 ? F(t[4]) : 200f);
+                    var foot = new Vector3(F(t[1]), F(t[2]), F(t[3]));
+                    float hp = t.Length > 4 ? F(t[4]) : 200f;
+                    Console.WriteLine(Enemy(foot, hp).name + " at " + V(foot) + " with " + hp + " HP");
                     break;
                 case "set": Set(t); break;
                 case "status": Status(); break;
@@ -181,7 +184,7 @@ namespace Example
         }
 
         // A plain monster-team body: capsule, motor, health, and one bullseye hurt box on the entityPrecise layer.
-        static void Enemy(Vector3 foot, float hp)
+        internal static CharacterBody Enemy(Vector3 foot, float hp)
         {
             if (hp <= 0f) throw new FormatException("HP must be above 0");
             var go = new GameObject("Enemy" + ++enemyCount) { layer = LayerIndex.enemyBody.intVal };
@@ -211,7 +214,7 @@ namespace Example
             group.bullseyeCount = 1;
             go.AddComponent<ModelLocator>().modelTransform = model.transform;
             go.SetActive(true);
-            Console.WriteLine(go.name + " at " + V(foot) + " with " + hp + " HP");
+            return body;
         }
 
         static string V(Vector3 v) => string.Format(CultureInfo.InvariantCulture, "({0:0.00}, {1:0.00}, {2:0.00})", v.x, v.y, v.z);

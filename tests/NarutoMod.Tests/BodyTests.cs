@@ -2,6 +2,7 @@
 // and the rules they rest on: combo steps and finisher, chakra leech, dive target selection.
 using System.Collections.Generic;
 using System.Linq;
+using Example;
 using NarutoMod.Survivors.Naruto;
 using NarutoMod.Survivors.Naruto.Clones;
 using NarutoMod.Survivors.Naruto.SkillStates;
@@ -125,7 +126,7 @@ namespace NarutoMod.Tests
         public void AirPrimaryDivesOntoALevelTarget()
         {
             var body = Ready();
-            Host.Box("Ledge", new Vector3(0f, 4.5f, 3f), new Vector3(2f, 1f, 2f), LayerIndex.world.intVal);
+            Program.Box("Ledge", new Vector3(0f, 4.5f, 3f), new Vector3(2f, 1f, 2f), LayerIndex.world.intVal);
             var enemy = Host.Enemy(new Vector3(0f, 5f, 3f));
             Lift(body, new Vector3(0f, 5f, 0f));
             Host.Tap(KeyCode.Mouse0);
@@ -226,7 +227,7 @@ namespace NarutoMod.Tests
         public void OneDivePerAirtimeRestockedOnLanding()
         {
             var body = Ready();
-            Host.Box("Ledge", new Vector3(0f, 4.5f, 3f), new Vector3(2f, 1f, 2f), LayerIndex.world.intVal);
+            Program.Box("Ledge", new Vector3(0f, 4.5f, 3f), new Vector3(2f, 1f, 2f), LayerIndex.world.intVal);
             var enemy = Host.Enemy(new Vector3(0f, 5f, 3f), 5000f);
             var air = NarutoAirFlags.Of(body.gameObject);
             Lift(body, new Vector3(0f, 5f, 0f));

@@ -1,10 +1,9 @@
-// The test host: does the game's part as the example does. The plug-in loads once per run; every test
-// gets a fresh scene (floor, wall, water), a fresh player Naruto and a clean input state.
+// The test host: does the game's part through the example's own host pieces. The plug-in loads once
+// per run; every test gets a fresh scene (floor, wall), a fresh player Naruto and a clean input state.
 using System;
 using System.IO;
-using System.Linq;
-using System.Reflection;
 using BepInEx;
+using Example;
 using RoR2;
 using RoR2.UI;
 using UnityEngine;
@@ -21,44 +20,23 @@ namespace NarutoMod.Tests
         public static CharacterMaster Player;
         public static HUD Hud;
 
-        static void Load()
-        {
-            if (Plugin) return;
-            Paths.ConfigPath = Path.Combine(Path.GetTempPath(), "naruto-tests-" + Environment.ProcessId, "config");
-            Type type = typeof(NarutoMod.Survivors.Naruto.NarutoSurvivor).Assembly.GetTypes()
-                .First(x => x.IsSubclassOf(typeof(BaseUnityPlugin)) && !x.IsAbstract && x.IsDefined(typeof(BepInPlugin), false));
-            var manager = new GameObject("BepInEx_Manager");
-            UnityEngine.Object.DontDestroyOnLoad(manager);
-            Plugin = (BaseUnityPlugin)manager.AddComponent(type);
-            RoR2.ContentManagement.ContentManager.StandInLoadAll();
-        }
-
         /// <summary>A new scene and a new player Naruto at the origin, facing +z, after one frame.</summary>
         public static CharacterBody Start()
         {
-            Load();
+            if (!Plugin)
+            {
+                Plugin = Program.LoadPlugin(Path.Combine(Path.GetTempPath(), "naruto-tests-" + Environment.ProcessId, "config"));
+                RoR2.ContentManagement.ContentManager.StandInLoadAll();
+            }
             StandInHost.Reset();
             Input.StandInReset();
             Chat.StandInMessages.Clear();
-            Box("Floor", new Vector3(10f, -0.5f, 0f), new Vector3(60f, 1f, 60f), LayerIndex.world.intVal);
-            Box("Wall", new Vector3(8f, 5f, 0f), new Vector3(1f, 10f, 30f), LayerIndex.world.intVal);
+            Program.Box("Floor", new Vector3(10f, -0.5f, 0f), new Vector3(60f, 1f, 60f), LayerIndex.world.intVal);
+            Program.Box("Wall", new Vector3(8f, 5f, 0f), new Vector3(1f, 10f, 30f), LayerIndex.world.intVal);
             new GameObject("Run").AddComponent<Run>();
             new GameObject("Stage").AddComponent<Stage>();
-            var masterObject = new GameObject("PlayerMaster");
-            Player = masterObject.AddComponent<CharacterMaster>();
-            masterObject.AddComponent<Inventory>();
-            var pcmc = masterObject.AddComponent<PlayerCharacterMasterController>();
-            Player.bodyPrefab = BodyCatalog.FindBodyPrefab("NarutoBody");
-            Player.teamIndex = TeamIndex.Player;
-            var user = new LocalUser { cachedMasterController = pcmc };
-            var networkUser = new GameObject("NetworkUser").AddComponent<NetworkUser>();
-            networkUser.localUser = user;
-            pcmc.networkUser = user.currentNetworkUser = networkUser;
-            LocalUserManager.StandInSetFirst(user);
-            CameraRigController.StandInAimDirection = Vector3.forward;
-            Player.Respawn(Vector3.zero, Quaternion.identity);
-            Hud = new GameObject("HUD").AddComponent<HUD>();
-            Hud.localUserViewer = user;
+            Hud = Program.SpawnPlayer();
+            Player = Program.player;
             Step(Frame);
             return Player.GetBody();
         }
@@ -69,14 +47,6 @@ namespace NarutoMod.Tests
             var body = Start();
             Assert.True(Until(() => Machine(body, "Body").state is NarutoMod.Survivors.Naruto.SkillStates.NarutoMain, 3f));
             return body;
-        }
-
-        public static GameObject Box(string name, Vector3 center, Vector3 size, int layer)
-        {
-            var go = new GameObject(name) { layer = layer };
-            go.transform.position = center;
-            go.AddComponent<BoxCollider>().size = size;
-            return go;
         }
 
         public static void Step(float seconds)
@@ -96,35 +66,7 @@ namespace NarutoMod.Tests
         }
 
         /// <summary>A plain monster-team body with one bullseye hurt box, standing at foot.</summary>
-        public static CharacterBody Enemy(Vector3 foot, float hp = 500f)
-        {
-            var go = new GameObject("Enemy") { layer = LayerIndex.enemyBody.intVal };
-            go.SetActive(false);
-            go.transform.position = foot + Vector3.up;
-            go.AddComponent<CapsuleCollider>();
-            var body = go.AddComponent<CharacterBody>();
-            body.baseMaxHealth = hp;
-            body.levelMaxHealth = body.baseRegen = body.levelRegen = 0f;
-            var health = go.AddComponent<HealthComponent>();
-            go.AddComponent<TeamComponent>().teamIndex = TeamIndex.Monster;
-            go.AddComponent<CharacterMotor>();
-            var model = new GameObject("mdlEnemy");
-            model.transform.SetParent(go.transform, false);
-            var group = model.AddComponent<HurtBoxGroup>();
-            var box = new GameObject("HurtBox") { layer = LayerIndex.entityPrecise.intVal };
-            box.transform.SetParent(model.transform, false);
-            box.AddComponent<CapsuleCollider>();
-            var hurtBox = box.AddComponent<HurtBox>();
-            hurtBox.healthComponent = health;
-            hurtBox.hurtBoxGroup = group;
-            hurtBox.isBullseye = true;
-            group.hurtBoxes = new[] { hurtBox };
-            group.mainHurtBox = hurtBox;
-            group.bullseyeCount = 1;
-            go.AddComponent<ModelLocator>().modelTransform = model.transform;
-            go.SetActive(true);
-            return body;
-        }
+        public static CharacterBody Enemy(Vector3 foot, float hp = 500f) => Program.Enemy(foot, hp);
 
         public static EntityStateMachine Machine(CharacterBody body, string name) => EntityStateMachine.FindByCustomName(body.gameObject, name);
 

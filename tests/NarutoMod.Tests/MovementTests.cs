@@ -2,6 +2,7 @@
 // the SurfaceWalker's attach/detach rules. The wall from Host.Start stands at x=8 (its face at 7.5).
 using System.Collections.Generic;
 using System.Linq;
+using Example;
 using NarutoMod.Survivors.Naruto;
 using NarutoMod.Survivors.Naruto.Clones;
 using NarutoMod.Survivors.Naruto.SkillStates;
@@ -31,8 +32,8 @@ namespace NarutoMod.Tests
         /// <summary>A 20 x 20 m water patch (surface at y=0) over a pool 3 m deep, off the floor's -x end.</summary>
         static void Pool()
         {
-            Host.Box("PoolBottom", new Vector3(-30f, -3.5f, 0f), new Vector3(20f, 1f, 20f), LayerIndex.world.intVal);
-            Host.Box("Water", new Vector3(-30f, -1.5f, 0f), new Vector3(20f, 3f, 20f), LayerIndex.water.intVal);
+            Program.Box("PoolBottom", new Vector3(-30f, -3.5f, 0f), new Vector3(20f, 1f, 20f), LayerIndex.world.intVal);
+            Program.Box("Water", new Vector3(-30f, -1.5f, 0f), new Vector3(20f, 3f, 20f), LayerIndex.water.intVal);
         }
 
         static bool Plays(CharacterBody body, string state)
@@ -63,7 +64,7 @@ namespace NarutoMod.Tests
         public void RisingIntoACeilingHoldsOnToIt()
         {
             var body = Host.Ready();
-            Host.Box("Ceiling", new Vector3(0f, 4.5f, 0f), new Vector3(10f, 1f, 10f), LayerIndex.world.intVal);
+            Program.Box("Ceiling", new Vector3(0f, 4.5f, 0f), new Vector3(10f, 1f, 10f), LayerIndex.world.intVal);
             var walker = body.GetComponent<SurfaceWalker>();
             Host.Tap(KeyCode.Space);
             Assert.True(Host.Until(() => walker.onWall, 1.5f));
@@ -272,7 +273,7 @@ namespace NarutoMod.Tests
         public void ClimbingOverTheTopOfAWallLetsGo()
         {
             var body = Host.Ready();
-            Host.Box("LowWall", new Vector3(-4f, 1.5f, 0f), new Vector3(1f, 3f, 30f), LayerIndex.world.intVal);
+            Program.Box("LowWall", new Vector3(-4f, 1.5f, 0f), new Vector3(1f, 3f, 30f), LayerIndex.world.intVal);
             var walker = body.GetComponent<SurfaceWalker>();
             CameraRigController.StandInAimDirection = Left;
             Host.Hold(KeyCode.W);

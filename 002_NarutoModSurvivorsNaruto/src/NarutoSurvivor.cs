@@ -212,6 +212,7 @@ namespace NarutoMod.Survivors.Naruto
             NarutoMod.Survivors.Naruto.Components.NarutoDisguise.InstallHooks();
             NarutoMod.Survivors.Naruto.Components.NarutoFormSkillIcon.InstallHooks();
             NarutoMod.Survivors.Naruto.Components.NarutoCloneSkillIcon.InstallHooks();
+            NarutoMod.Survivors.Naruto.Components.NarutoFormAbility.InstallHooks();
             NarutoMod.Survivors.Naruto.Components.NarutoCloneController.InstallInputHook();
             NarutoMod.Survivors.Naruto.Components.NarutoKuramaAvatar.InstallHooks();
             R2API.Networking.NetworkingAPI.RegisterMessageType<NarutoMod.Survivors.Naruto.SkillStates.RasenshurikenDetonateMessage>();

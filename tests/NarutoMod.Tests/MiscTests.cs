@@ -138,6 +138,7 @@ namespace NarutoMod.Tests
             var clone = Host.Hud.GetComponentsInChildren<SkillIcon>(true).First(i => i.name == "NarutoCloneSkillIcon");
             Assert.True(clone.gameObject.activeSelf);
             Assert.Equal(NarutoCloneSkillIcon.SkillDef, clone.targetSkill.skillDef);
+            Assert.Equal("X", clone.transform.Find("SkillKeyText").GetComponent<HGTextMeshProUGUI>().text);
         }
 
         [Fact]

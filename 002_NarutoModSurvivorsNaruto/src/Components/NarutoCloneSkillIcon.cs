@@ -17,6 +17,8 @@ namespace NarutoMod.Survivors.Naruto.Components
         HUD hud;
         GameObject icon;
         SkillIcon skillIcon;
+        Component keyText;
+        string shownKey;
         public static SkillDef SkillDef;
         static RectTransform Shown;
 
@@ -56,6 +58,7 @@ namespace NarutoMod.Survivors.Naruto.Components
                 icon.name = "NarutoCloneSkillIcon";
                 skillIcon = icon.GetComponent<SkillIcon>();
                 (icon.GetComponent<LayoutElement>() ?? icon.AddComponent<LayoutElement>()).ignoreLayout = true;
+                keyText = NarutoFormSkillIcon.TakeKeyLabel(icon);
             }
             if (!icon) return;
             if (icon.activeSelf != (bool)skill) icon.SetActive(skill);
@@ -65,8 +68,8 @@ namespace NarutoMod.Survivors.Naruto.Components
                 skillIcon.targetSkill = skill;
                 skillIcon.targetSkillSlot = SkillSlot.None;
             }
-            foreach (var t in icon.GetComponentsInChildren<Text>(true))
-                t.text = KeyLabel(NarutoTuning.InputCloneSummon.Value.MainKey);
+            string key = KeyLabel(NarutoTuning.InputCloneSummon.Value.MainKey);
+            if (keyText && key != shownKey) { shownKey = key; NarutoFormSkillIcon.WriteText(keyText, key); }
             // One layout step left of the form button when it shows, else in its place.
             var first = (RectTransform)hud.skillIcons[0].transform;
             var step = ((RectTransform)hud.skillIcons[1].transform).localPosition - first.localPosition;

@@ -72,8 +72,13 @@ namespace NarutoMod.Survivors.Naruto.Components
             }
             NarutoTuning.Changed += RefreshCooldowns;
             RefreshCooldowns();
-            // The local player's status line shows in the framework's resource row.
-            SurvivorFramework.UI.ResourceHud.statusLine = go => go && go.GetComponent<NarutoFormAbility>() ? go.GetComponent<NarutoFormAbility>().Status() : null;
+        }
+        // The local player's status line shows in the framework's resource row.
+        internal static void InstallHooks() {
+            SurvivorFramework.UI.ResourceHud.statusLine = go => {
+                var ability = go ? go.GetComponent<NarutoFormAbility>() : null;
+                return ability ? ability.Status() : null;
+            };
         }
         void OnDestroy() { NarutoTuning.Changed -= RefreshCooldowns; }
 

@@ -50,6 +50,15 @@ namespace NarutoMod.Survivors.Naruto.Components
             var le = icon.GetComponent<LayoutElement>() ?? icon.AddComponent<LayoutElement>();
             le.ignoreLayout = true; // we place it over the bar ourselves
 
+            keyText = TakeKeyLabel(icon);
+            // Stays hidden until Update decides to show it.
+            icon.SetActive(false);
+        }
+
+        /// <summary>Strips a copied icon's stock binding display and returns the key label it drove.</summary>
+        internal static Component TakeKeyLabel(GameObject icon)
+        {
+            Component keyText = null;
             // Components are matched by type name; the binding controller is destroyed, and the
             // TextMeshPro label on its object is kept for SetKeyText.
             foreach (var c in icon.GetComponentsInChildren<Component>(true))
@@ -60,8 +69,7 @@ namespace NarutoMod.Survivors.Naruto.Components
                     foreach (var txt in host.GetComponents<Component>())
                         if (txt && txt.GetType().GetProperty("text") != null && txt.GetType().Name.Contains("TextMeshPro")) { keyText = txt; break; }
                 }
-            // Stays hidden until Update decides to show it.
-            icon.SetActive(false);
+            return keyText;
         }
 
         /// <summary>Show the bound key in the cloned key label, set through reflection.</summary>
@@ -70,7 +78,12 @@ namespace NarutoMod.Survivors.Naruto.Components
             // Skips the reflection call when the key is unchanged; a failing set is swallowed.
             if (!keyText || k == shownKey) return;
             shownKey = k;
-            try { keyText.GetType().GetProperty("text").SetValue(keyText, k); } catch { }
+            WriteText(keyText, k);
+        }
+
+        internal static void WriteText(Component label, string k)
+        {
+            try { label.GetType().GetProperty("text").SetValue(label, k); } catch { }
         }
 
         void Update()

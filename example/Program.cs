@@ -35,7 +35,7 @@ namespace Example
             // the spawn-in plays out before the player gets control, as in the game
             var bodyMachine = EntityStateMachine.FindByCustomName(player.GetBodyObject(), "Body");
             for (int i = 0; i < 600 && (i == 0 || bodyMachine && !bodyMachine.IsInMainState()); i++) Step(Frame);
-            Console.WriteLine("Naruto is in. Commands: hold/release/tap KEY, mouse X Y, aim X Y Z, wait SECONDS, enemy X Y Z [HP], set SECTION KEY VALUE, status, quit");
+            Console.WriteLine("Naruto is in. Commands: hold/release/tap KEY, mouse X Y, aim X Y Z, wait SECONDS, enemy X Y Z [HP], hit DAMAGE [dot], spawn MASTER X Y Z, skill SLOT VARIANT, skin SKIN, set SECTION KEY VALUE, status, quit");
             string line;
             while ((line = Console.ReadLine()) != null)
             {
@@ -85,7 +85,7 @@ namespace Example
             var pcmc = masterObject.AddComponent<PlayerCharacterMasterController>();
             player.bodyPrefab = prefab;
             player.teamIndex = TeamIndex.Player;
-            var user = new LocalUser { cachedMasterController = pcmc };
+            var user = new LocalUser { cachedMasterController = pcmc, eventSystem = new GameObject("MPEventSystem").AddComponent<MPEventSystem>() };
             var networkUser = new GameObject("NetworkUser").AddComponent<NetworkUser>();
             networkUser.localUser = user;
             pcmc.networkUser = user.currentNetworkUser = networkUser;
@@ -98,6 +98,7 @@ namespace Example
             rig.target = player.GetBodyObject();
             rig.hud = hud;
             rig.localUserViewer = user;
+            rig.sceneCam = new GameObject("SceneCamera").AddComponent<Camera>();
             user.cameraRigController = rig;
             return hud;
         }
@@ -158,6 +159,19 @@ namespace Example
                     float hp = t.Length > 4 ? F(t[4]) : 200f;
                     Console.WriteLine(Enemy(foot, hp).name + " at " + V(foot) + " with " + hp + " HP");
                     break;
+                case "hit": Need(t, 2, "hit DAMAGE [dot]"); Hit(F(t[1]), t.Length > 2 && t[2] == "dot"); break;
+                case "spawn":
+                    Need(t, 5, "spawn MASTER X Y Z");
+                    var at = new Vector3(F(t[2]), F(t[3]), F(t[4]));
+                    var summoned = new MasterSummon
+                    {
+                        masterPrefab = MasterCatalog.FindMasterPrefab(t[1]) ?? throw new FormatException("no master '" + t[1] + "' in the master catalog"),
+                        position = at + Vector3.up, teamIndexOverride = TeamIndex.Monster, ignoreTeamMemberLimit = true,
+                    }.Perform();
+                    Console.WriteLine(t[1] + " spawned " + (summoned && summoned.GetBody() ? summoned.GetBody().name : "no body") + " at " + V(at));
+                    break;
+                case "skill": Need(t, 3, "skill SLOT VARIANT"); Skill(t[1], t[2]); break;
+                case "skin": Need(t, 2, "skin SKIN"); Skin(string.Join(" ", t, 1, t.Length - 1)); break;
                 case "set": Set(t); break;
                 case "status": Status(); break;
                 default: throw new FormatException("unknown command '" + t[0] + "'");
@@ -183,17 +197,81 @@ namespace Example
             throw new FormatException("no config entry in '" + string.Join(" ", t, 1, t.Length - 2) + "'");
         }
 
-        // A plain monster-team body: capsule, motor, health, and one bullseye hurt box on the entityPrecise layer.
+        // The nearest living enemy hits Naruto through TakeDamage, as a monster's attack (or its burn tick) would.
+        static void Hit(float damage, bool dot)
+        {
+            CharacterBody b = player ? player.GetBody() : null;
+            if (!b) throw new FormatException("Naruto has no body");
+            var enemy = CharacterBody.readOnlyInstancesList.Where(e => e.teamComponent && e.teamComponent.teamIndex == TeamIndex.Monster && e.healthComponent && e.healthComponent.alive)
+                .OrderBy(e => (e.transform.position - b.transform.position).sqrMagnitude).FirstOrDefault() ?? throw new FormatException("no enemy to hit Naruto");
+            b.healthComponent.TakeDamage(new DamageInfo
+            {
+                damage = damage, attacker = enemy.gameObject, inflictor = enemy.gameObject, position = b.corePosition,
+                dotIndex = dot ? DotController.DotIndex.Burn : DotController.DotIndex.None,
+            });
+            Console.WriteLine(enemy.name + " hits Naruto for " + N(damage) + (dot ? " (burn)" : "") + ": health " + N(b.healthComponent.health) + "/" + N(b.healthComponent.fullHealth));
+        }
+
+        // The lobby's loadout panel: the pick goes into the player master's loadout, and the body is
+        // respawned where it stands so it takes effect, as a new stage would.
+        static void Skill(string slotName, string variant)
+        {
+            GameObject prefab = player.bodyPrefab;
+            var locator = prefab.GetComponent<SkillLocator>();
+            GenericSkill slot = slotName switch
+            {
+                "primary" => locator.primary, "secondary" => locator.secondary, "utility" => locator.utility, "special" => locator.special,
+                _ => throw new FormatException("unknown slot '" + slotName + "' (primary, secondary, utility, special)"),
+            };
+            var variants = slot.skillFamily.variants;
+            int pick = Array.FindIndex(variants, v => string.Equals(v.skillDef.skillName, variant, StringComparison.OrdinalIgnoreCase));
+            if (pick < 0 && (!int.TryParse(variant, out pick) || pick < 0 || pick >= variants.Length))
+                throw new FormatException("no variant '" + variant + "' for " + slotName + " (" + string.Join(", ", variants.Select(v => v.skillDef.skillName)) + ")");
+            player.loadout.bodyLoadoutManager.SetSkillVariant(BodyCatalog.FindBodyIndex(prefab), Array.IndexOf(prefab.GetComponents<GenericSkill>(), slot), (uint)pick);
+            Console.WriteLine(slotName + " = " + variants[pick].skillDef.skillName);
+            RespawnInPlace();
+        }
+
+        static void Skin(string name)
+        {
+            GameObject prefab = player.bodyPrefab;
+            var skins = prefab.GetComponent<ModelLocator>().modelTransform.GetComponent<ModelSkinController>().skins;
+            int pick = Array.FindIndex(skins, d => string.Equals(Language.GetString(d.nameToken), name, StringComparison.OrdinalIgnoreCase));
+            if (pick < 0 && (!int.TryParse(name, out pick) || pick < 0 || pick >= skins.Length))
+                throw new FormatException("no skin '" + name + "' (" + string.Join(", ", skins.Select(d => Language.GetString(d.nameToken))) + ")");
+            player.loadout.bodyLoadoutManager.SetSkinIndex(BodyCatalog.FindBodyIndex(prefab), (uint)pick);
+            Console.WriteLine("skin = " + Language.GetString(skins[pick].nameToken));
+            RespawnInPlace();
+        }
+
+        static void RespawnInPlace()
+        {
+            CharacterBody b = player.GetBody();
+            player.Respawn(b ? b.footPosition : Vector3.zero, b ? b.transform.rotation : Quaternion.identity);
+        }
+
+        static GameObject enemyPrefab;
+
+        // A plain monster-team body from a catalogued prefab: capsule, motor, health, a model with a renderer,
+        // and one bullseye hurt box on the entityPrecise layer.
         internal static CharacterBody Enemy(Vector3 foot, float hp)
         {
             if (hp <= 0f) throw new FormatException("HP must be above 0");
-            var go = new GameObject("Enemy" + ++enemyCount) { layer = LayerIndex.enemyBody.intVal };
-            go.SetActive(false);
-            go.transform.position = foot + Vector3.up;
+            if (!enemyPrefab) enemyPrefab = EnemyPrefab();
+            var body = UnityEngine.Object.Instantiate(enemyPrefab, foot + Vector3.up, Quaternion.identity).GetComponent<CharacterBody>();
+            body.name = body.baseNameToken = "Enemy" + ++enemyCount;
+            body.baseMaxHealth = hp;
+            body.RecalculateStats();
+            return body;
+        }
+
+        static GameObject EnemyPrefab()
+        {
+            var go = new GameObject("EnemyBody") { layer = LayerIndex.enemyBody.intVal };
+            StandInHost.MarkPrefab(go);
             go.AddComponent<CapsuleCollider>();
             var body = go.AddComponent<CharacterBody>();
-            body.baseNameToken = go.name;
-            body.baseMaxHealth = hp;
+            body.baseMaxHealth = 1f;
             body.levelMaxHealth = body.baseRegen = body.levelRegen = 0f;
             var health = go.AddComponent<HealthComponent>();
             go.AddComponent<TeamComponent>().teamIndex = TeamIndex.Monster;
@@ -212,9 +290,10 @@ namespace Example
             group.hurtBoxes = new[] { hurtBox };
             group.mainHurtBox = hurtBox;
             group.bullseyeCount = 1;
+            model.AddComponent<MeshRenderer>();
             go.AddComponent<ModelLocator>().modelTransform = model.transform;
-            go.SetActive(true);
-            return body;
+            BodyCatalog.StandInRegister(go);
+            return go;
         }
 
         static string V(Vector3 v) => string.Format(CultureInfo.InvariantCulture, "({0:0.00}, {1:0.00}, {2:0.00})", v.x, v.y, v.z);
@@ -236,6 +315,12 @@ namespace Example
                 Console.WriteLine("chakra   " + (pool ? N(pool.current) + "/" + N(pool.max) + " (reserved " + N(pool.reserved) + ")" : "none")
                     + "  form " + (forms ? forms.ActiveForm.ToString() : "-")
                     + "  mastery " + (mastery ? string.Join(" ", Enumerable.Range(0, 6).Select(mastery.GetLevel)) + " (total " + mastery.totalMastery + ")" : "-"));
+                var skins = b.modelLocator.modelTransform.GetComponent<ModelSkinController>();
+                var user = LocalUserManager.GetFirstLocalUser();
+                var cam = user.cameraRigController.sceneCam;
+                Console.WriteLine("look     skin " + (skins && skins.currentSkinIndex >= 0 ? Language.GetString(skins.skins[skins.currentSkinIndex].nameToken) : "-")
+                    + "  camera " + N((cam.transform.position - b.transform.position).magnitude) + " m" + (user.isUIFocused ? "  cursor shown" : "")
+                    + "  buffs " + string.Join(", ", Enumerable.Range(0, BuffCatalog.buffCount).Where(i => b.HasBuff((BuffIndex)i)).Select(i => BuffCatalog.GetBuffDef((BuffIndex)i).name).DefaultIfEmpty("-")));
                 Console.WriteLine("states   " + string.Join("  ", b.GetComponents<EntityStateMachine>()
                     .Select(m => m.customName + "=" + (m.state != null ? m.state.GetType().Name : "-"))));
                 var sl = b.skillLocator;
@@ -248,7 +333,8 @@ namespace Example
             Console.WriteLine("clones   " + clones.Count + (clones.Count > 0 ? ": " + string.Join(", ", clones.Select(Order)) : ""));
             var enemies = CharacterBody.readOnlyInstancesList.Where(e => e.teamComponent && e.teamComponent.teamIndex == TeamIndex.Monster).ToList();
             Console.WriteLine("enemies  " + (enemies.Count == 0 ? "none" : string.Join(" | ", enemies.Select(e =>
-                e.name + " " + V(e.transform.position) + " " + N(e.healthComponent ? e.healthComponent.health : 0f) + "/" + N(e.maxHealth)))));
+                e.name + " " + V(e.transform.position) + " " + N(e.healthComponent ? e.healthComponent.health : 0f) + "/" + N(e.maxHealth)
+                + (EntityStateMachine.FindByCustomName(e.gameObject, "Body")?.state is EntityStates.EntityState st ? " " + st.GetType().Name : "")))));
             var chat = Chat.StandInMessages;
             Console.WriteLine("chat     " + (chat.Count == 0 ? "-" : string.Join(" / ", chat.Skip(Math.Max(0, chat.Count - 3)))));
         }

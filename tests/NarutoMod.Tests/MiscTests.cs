@@ -34,27 +34,11 @@ namespace NarutoMod.Tests
 
         static Transform Model(CharacterBody body) => body.modelLocator.modelTransform;
 
-        static GameObject monsterPrefab;
-
-        // A catalogued monster with a drawn model, as the game's stage monsters are.
-        static CharacterBody Monster(Vector3 foot)
-        {
-            if (!monsterPrefab)
-            {
-                monsterPrefab = Host.Enemy(Vector3.zero, 5000f).gameObject;
-                monsterPrefab.name = "TestMonsterBody";
-                Model(monsterPrefab.GetComponent<CharacterBody>()).gameObject.AddComponent<MeshRenderer>();
-                StandInHost.MarkPrefab(monsterPrefab);
-                BodyCatalog.StandInRegister(monsterPrefab);
-            }
-            return UnityEngine.Object.Instantiate(monsterPrefab, foot + Vector3.up, Quaternion.identity).GetComponent<CharacterBody>();
-        }
-
         [Fact]
         public void DisguiseCopiesTheTargetAndAnAttackBreaksItWithAnAmbush()
         {
             var body = Host.Ready();
-            var enemy = Monster(new Vector3(0f, 0f, 2.5f));
+            var enemy = Host.Enemy(new Vector3(0f, 0f, 2.5f), 5000f);
             var pool = body.GetComponent<ResourcePool>();
             pool.Add(pool.max);
             var disguise = body.GetComponent<NarutoDisguise>();
@@ -68,7 +52,7 @@ namespace NarutoMod.Tests
             Assert.False(disguise.Disguised);
             float ambushHit = enemy.healthComponent.fullHealth - enemy.healthComponent.health;
 
-            var plain = Monster(new Vector3(0f, 0f, 2.5f));
+            var plain = Host.Enemy(new Vector3(0f, 0f, 2.5f), 5000f);
             enemy.healthComponent.health = 0f;
             UnityEngine.Object.Destroy(enemy.gameObject);
             Host.Step(1.5f);
@@ -299,7 +283,7 @@ namespace NarutoMod.Tests
                 (new CloneMimicMessage(id, new NarutoClones.MimicInput { buttons = 5 }), () => NarutoClones.TryGetMimic(body, out var m) && m.buttons == 5),
                 (new CloneCommandMessage(id, CloneCommand.Dismiss, NetworkInstanceId.Invalid, NetworkInstanceId.Invalid), () => { var l = new List<CharacterMaster>(); NarutoClones.ClonesOf(body.master, l); return l.All(m => !m.GetBody() || !m.GetBody().healthComponent.alive); }),
                 (new CloneRefundMessage(id, 15f), () => pool.current >= 49f),
-                (new DisguiseMessage(id, NarutoDisguise.Kind.Body, (int)Monster(new Vector3(0f, 0f, 20f)).bodyIndex, false), () => body.GetComponent<NarutoDisguise>().Disguised),
+                (new DisguiseMessage(id, NarutoDisguise.Kind.Body, (int)Host.Enemy(new Vector3(0f, 0f, 20f)).bodyIndex, false), () => body.GetComponent<NarutoDisguise>().Disguised),
                 (new NarutoReviveMessage(id), () => Host.Machine(body, "Body").state is NarutoReviveRise && pool.current == pool.max),
                 (new ChakraChargeMessage(id, true), () => NetworkingAPI.StandInDelivered.Last() == nameof(ChakraChargeBroadcast)),
             };

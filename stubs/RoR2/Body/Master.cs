@@ -218,7 +218,7 @@ namespace RoR2
             var model = body.modelLocator ? body.modelLocator.modelTransform : null;
             var msc = model ? model.GetComponent<ModelSkinController>() : null;
             uint skin = lm.GetSkinIndex(body.bodyIndex);
-            if (msc && skin > 0) msc.ApplySkin((int)skin);
+            if (msc) msc.ApplySkin((int)skin);
         }
 
         public CharacterBody Respawn(Vector3 footPosition, Quaternion rotation, bool wasRevivedMidStage = false)

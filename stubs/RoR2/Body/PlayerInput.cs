@@ -139,6 +139,20 @@ namespace RoR2
 
         void OnEnable() { if (!instancesList.Contains(this)) instancesList.Add(this); }
         void OnDisable() => instancesList.Remove(this);
+
+        // The rig follows its viewer's body; the scene camera sits behind the target's pivot along the aim,
+        // at the target's current camera params.
+        void LateUpdate()
+        {
+            if (localUserViewer != null && localUserViewer.cachedBodyObject) target = localUserViewer.cachedBodyObject;
+            if (!sceneCam || !target) return;
+            var ctp = target.GetComponent<CameraTargetParams>();
+            var data = ctp ? ctp.currentCameraParamsData : CharacterCameraParamsData.basic;
+            var look = Quaternion.LookRotation(StandInAimDirection);
+            sceneCam.transform.rotation = look;
+            Transform pivot = ctp && ctp.cameraPivotTransform ? ctp.cameraPivotTransform : target.transform;
+            sceneCam.transform.position = pivot.position + Vector3.up * data.pivotVerticalOffset.value + look * data.idealLocalCameraPos.value;
+        }
     }
 
     public partial struct BlendableFloat

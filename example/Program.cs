@@ -170,7 +170,7 @@ namespace Example
                     }.Perform();
                     Console.WriteLine(t[1] + " spawned " + (summoned && summoned.GetBody() ? summoned.GetBody().name : "no body") + " at " + V(at));
                     break;
-                case "skill": Need(t, 3, "skill SLOT VARIANT"); Skill(t[1], t[2]); break;
+                case "skill": Need(t, 3, "skill SLOT VARIANT"); Skill(t[1], string.Join(" ", t, 2, t.Length - 2)); break;
                 case "skin": Need(t, 2, "skin SKIN"); Skin(string.Join(" ", t, 1, t.Length - 1)); break;
                 case "set": Set(t); break;
                 case "status": Status(); break;
@@ -224,11 +224,12 @@ namespace Example
                 _ => throw new FormatException("unknown slot '" + slotName + "' (primary, secondary, utility, special)"),
             };
             var variants = slot.skillFamily.variants;
-            int pick = Array.FindIndex(variants, v => string.Equals(v.skillDef.skillName, variant, StringComparison.OrdinalIgnoreCase));
+            int pick = Array.FindIndex(variants, v => string.Equals(v.skillDef.skillName, variant, StringComparison.OrdinalIgnoreCase)
+                || string.Equals(Language.GetString(v.skillDef.skillNameToken), variant, StringComparison.OrdinalIgnoreCase));
             if (pick < 0 && (!int.TryParse(variant, out pick) || pick < 0 || pick >= variants.Length))
-                throw new FormatException("no variant '" + variant + "' for " + slotName + " (" + string.Join(", ", variants.Select(v => v.skillDef.skillName)) + ")");
+                throw new FormatException("no variant '" + variant + "' for " + slotName + " (" + string.Join(", ", variants.Select(v => Language.GetString(v.skillDef.skillNameToken))) + ")");
             player.loadout.bodyLoadoutManager.SetSkillVariant(BodyCatalog.FindBodyIndex(prefab), Array.IndexOf(prefab.GetComponents<GenericSkill>(), slot), (uint)pick);
-            Console.WriteLine(slotName + " = " + variants[pick].skillDef.skillName);
+            Console.WriteLine(slotName + " = " + Language.GetString(variants[pick].skillDef.skillNameToken));
             RespawnInPlace();
         }
 
@@ -321,12 +322,14 @@ namespace Example
                 Console.WriteLine("look     skin " + (skins && skins.currentSkinIndex >= 0 ? Language.GetString(skins.skins[skins.currentSkinIndex].nameToken) : "-")
                     + "  camera " + N((cam.transform.position - b.transform.position).magnitude) + " m" + (user.isUIFocused ? "  cursor shown" : "")
                     + "  buffs " + string.Join(", ", Enumerable.Range(0, BuffCatalog.buffCount).Where(i => b.HasBuff((BuffIndex)i)).Select(i => BuffCatalog.GetBuffDef((BuffIndex)i).name).DefaultIfEmpty("-")));
+                var cm = b.modelLocator.modelTransform.GetComponent<CharacterModel>();
+                Console.WriteLine("parts    " + (cm ? string.Join(" ", cm.baseRendererInfos.Where(r => r.renderer && r.renderer.gameObject.activeInHierarchy).Select(r => r.renderer.name)) : "-"));
                 Console.WriteLine("states   " + string.Join("  ", b.GetComponents<EntityStateMachine>()
                     .Select(m => m.customName + "=" + (m.state != null ? m.state.GetType().Name : "-"))));
                 var sl = b.skillLocator;
                 if (sl)
                     Console.WriteLine("skills   " + string.Join(" | ", new[] { sl.primary, sl.secondary, sl.utility, sl.special }.Where(s => s)
-                        .Select(s => (s.skillDef ? s.skillDef.skillName : "-") + " " + s.stock + "/" + s.maxStock + " cd " + s.cooldownRemaining.ToString("0.0", CultureInfo.InvariantCulture))));
+                        .Select(s => (s.skillDef ? Language.GetString(s.skillDef.skillNameToken) : "-") + " " + s.stock + "/" + s.maxStock + " cd " + s.cooldownRemaining.ToString("0.0", CultureInfo.InvariantCulture))));
             }
             var clones = new List<CharacterMaster>();
             NarutoClones.ClonesOf(player, clones);
@@ -334,7 +337,7 @@ namespace Example
             var enemies = CharacterBody.readOnlyInstancesList.Where(e => e.teamComponent && e.teamComponent.teamIndex == TeamIndex.Monster).ToList();
             Console.WriteLine("enemies  " + (enemies.Count == 0 ? "none" : string.Join(" | ", enemies.Select(e =>
                 e.name + " " + V(e.transform.position) + " " + N(e.healthComponent ? e.healthComponent.health : 0f) + "/" + N(e.maxHealth)
-                + (EntityStateMachine.FindByCustomName(e.gameObject, "Body")?.state is EntityStates.EntityState st ? " " + st.GetType().Name : "")))));
+                + string.Concat(e.GetComponents<EntityStateMachine>().Select((m, i) => (i == 0 ? " " : "/") + (m.state != null ? m.state.GetType().Name : "-")))))));
             var chat = Chat.StandInMessages;
             Console.WriteLine("chat     " + (chat.Count == 0 ? "-" : string.Join(" / ", chat.Skip(Math.Max(0, chat.Count - 3)))));
         }

@@ -2,7 +2,8 @@
  * The AI master that spawns Naruto as a monster or ally (Vengeance, Goobo). Its skill drivers are
  * tried front to back: throw a Rasenshuriken from range, drive a Rasengan in at mid range, dodge
  * away when hurt and close, fight with taijutsu up close, and otherwise sprint at the enemy. The
- * charged jutsu hold their button while the driver stays chosen and throw on release.
+ * charged jutsu hold their button while the driver stays chosen and throw on release; a chase step
+ * after each key-press jutsu lets go of the button, so it is thrown and the next choice is a fresh press.
  */
 using NarutoMod.Modules;
 using RoR2;
@@ -31,7 +32,8 @@ namespace NarutoMod.Survivors.Naruto
             dodge.movementType = AISkillDriver.MovementType.FleeMoveTarget;
 
             Driver(master, "Taijutsu", SkillSlot.Primary, 0f, 4f, false);
-            Driver(master, "Chase", SkillSlot.None, 0f, float.PositiveInfinity, true);
+            AISkillDriver chase = Driver(master, "Chase", SkillSlot.None, 0f, float.PositiveInfinity, true);
+            rasenshuriken.nextHighPriorityOverride = rasengan.nextHighPriorityOverride = dodge.nextHighPriorityOverride = chase;
         }
 
         // chases and aims at the current enemy; the other conditions keep the game's defaults (none)

@@ -106,7 +106,7 @@ namespace NarutoMod.Survivors.Naruto
             bombProjectilePrefab = Modules.Asset.CloneProjectilePrefab("CommandoGrenadeProjectile", "NarutoKunaiProjectile");
 
             // remove their ProjectileImpactExplosion component and start from scratch
-            Object.Destroy(bombProjectilePrefab.GetComponent<ProjectileImpactExplosion>());
+            Object.DestroyImmediate(bombProjectilePrefab.GetComponent<ProjectileImpactExplosion>());
             ProjectileImpactExplosion bombImpactExplosion = bombProjectilePrefab.AddComponent<ProjectileImpactExplosion>();
             // This radius of 0 is replaced with KunaiRadius when ApplyKunaiTuning runs at the end
             // of this method.

@@ -83,6 +83,8 @@ namespace NarutoMod.Survivors.Naruto
                 {
                     new CustomRendererInfo { childName="Model",       material=Materials.LoadMaterial(assetBundle, "matNarutoBody") },
                     new CustomRendererInfo { childName="HeadModel",   material=Materials.LoadMaterial(assetBundle, "matNarutoEyes") },
+                    new CustomRendererInfo { childName="meshNarutoMouth" },     // the mouths keep their own materials
+                    new CustomRendererInfo { childName="meshNarutoMouthNT" },
                 }
                 .Concat(SkinRendererInfos())
                 .Concat(FormRendererInfos())

@@ -151,6 +151,21 @@ namespace NarutoMod.Survivors.Naruto {
             Language.Add(prefix + "SPECIAL_BOMB_NAME", "Bomb");
             Language.Add(prefix + "SPECIAL_BOMB_DESCRIPTION", $"Throw a bomb for <style=cIsDamage>{1600f}% damage</style>.");
 
+            // ------- KURAMA AVATAR -------
+            float claw = NarutoTuning.AvatarClawDamage.Value, rsMult = NarutoTuning.AvatarRsDamageMult.Value;
+            Language.Add(prefix + "AVATAR_CLAW_NAME", "Kurama Claws");
+            Language.Add(prefix + "AVATAR_CLAW_DESCRIPTION", $"Hold to swipe with giant claws for {Dmg(claw)} per hit; every fourth swipe hits for {Dmg(claw * 1.8f)}.");
+            Language.Add(prefix + "AVATAR_ROAR_NAME", "Roar");
+            Language.Add(prefix + "AVATAR_ROAR_DESCRIPTION", $"Roar at everything in front for {Dmg(NarutoTuning.AvatarRoarDamage.Value)}, <style=cIsUtility>stunning</style> it.");
+            Language.Add(prefix + "AVATAR_DASH_NAME", "Chakra Dash");
+            Language.Add(prefix + "AVATAR_DASH_DESCRIPTION", $"Charge forward through enemies, hitting them repeatedly for {Dmg(NarutoTuning.AvatarDashDamage.Value)}.");
+            Language.Add(prefix + "AVATAR_RASENSHURIKEN_NAME", "Giant Rasenshuriken");
+            Language.Add(prefix + "AVATAR_RASENSHURIKEN_DESCRIPTION", $"Hold to form a giant Rasenshuriken, release to throw it. Its wind blades hit " +
+                $"<style=cIsDamage>repeatedly</style> for {Dmg(NarutoTuning.RasenshurikenTickDamageMin.Value * rsMult)}-{Dmg(NarutoTuning.RasenshurikenTickDamageMax.Value * rsMult)} per hit.");
+            Language.Add(prefix + "AVATAR_BOMB_NAME", "Tailed Beast Bomb");
+            Language.Add(prefix + "AVATAR_BOMB_DESCRIPTION", $"Hold to form a Tailed Beast Bomb, release to hurl it for a <style=cIsDamage>huge explosion</style> " +
+                $"of up to {Num(NarutoTuning.TbbDamageMult.Value * NarutoTuning.AvatarBombDamageMult.Value)}x a fully charged Rasengan.");
+
             Language.Add(Tokens.GetAchievementNameToken(NarutoSurvivor.NARUTO_PREFIX + "masteryAchievement"), "Naruto: Mastery");
             Language.Add(Tokens.GetAchievementDescriptionToken(NarutoSurvivor.NARUTO_PREFIX + "masteryAchievement"), "As Naruto, beat the game or obliterate on Monsoon.");
         }

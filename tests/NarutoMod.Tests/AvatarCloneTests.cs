@@ -133,13 +133,16 @@ namespace NarutoMod.Tests
             Assert.True(Dealt(enemy) > 0f);
         }
 
-        // job 34: R is the Tailed Beast Bomb in the Kurama avatar, the giant Rasenshuriken in the Six Paths one
+        // job 34: R is the Tailed Beast Bomb in the Kurama avatar, the giant Rasenshuriken in the Six Paths one,
+        // and follows a flip of the version with F while the avatar is up
         [Theory]
         [InlineData(4, typeof(KuramaBeastBomb), "TailedBeastOrb")]
         [InlineData(5, typeof(KuramaRasenshuriken), "RasenshurikenHeld")]
         public void AvatarSpecialIsAHeldBombOrGiantRasenshuriken(int version, System.Type state, string held)
         {
-            var body = InAvatar(version);
+            var body = InAvatar(5);
+            if (version == 4) { Host.Tap(KeyCode.F); Host.Step(0.6f); }
+            Assert.Equal(version, NarutoKuramaAvatar.Of(body.gameObject).Version);
             var enemy = Host.Enemy(new Vector3(0f, 0f, 25f), 100000f);
             AimAt(body, enemy);
             Host.Hold(KeyCode.R);
@@ -228,12 +231,14 @@ namespace NarutoMod.Tests
         public void MimicClonesCopyTheOwnersAttack()
         {
             var body = WithClones(2);
+            var enemy = Host.Enemy(new Vector3(0f, 0f, 15f));
             var clones = body.GetComponent<NarutoCloneController>();
             clones.Issue(CloneCommand.Mimic, false);
-            Host.Step(0.2f);
+            Host.Step(0.5f);   // a clone takes its ring place in front, between Naruto and his target
             Assert.All(ClonesOf(body), m => Assert.True(Host.Machine(m.GetBody(), "Weapon").IsInMainState()));
             Host.Hold(KeyCode.Mouse0);
             Host.Step(0.2f);
+            Assert.All(ClonesOf(body), m => Assert.InRange(Vector3.Angle(m.GetBody().inputBank.aimDirection, enemy.corePosition - m.GetBody().inputBank.aimOrigin), 0f, 5f));
             Host.Release(KeyCode.Mouse0);
             Assert.All(ClonesOf(body), m => Assert.False(Host.Machine(m.GetBody(), "Weapon").IsInMainState()));
             Assert.Equal(1f + 2 * NarutoTuning.CloneMimicCostPerClone.Value, clones.MimicCostMult, 4);

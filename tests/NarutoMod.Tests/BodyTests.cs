@@ -54,6 +54,8 @@ namespace NarutoMod.Tests
             Assert.Contains(pack.buffDefs, b => b == NarutoBuffs.armorBuff);
             Assert.NotNull(body.GetComponent<ResourcePool>());
             Assert.NotEqual(NarutoSurvivor.NARUTO_PREFIX + "NAME", Language.GetString(NarutoSurvivor.NARUTO_PREFIX + "NAME"));
+            Assert.All(pack.skillDefs, d => Assert.NotEqual(d.skillNameToken, Language.GetString(d.skillNameToken)));   // the avatar's too
+            Assert.All(pack.skillDefs, d => Assert.NotEqual(d.skillDescriptionToken, Language.GetString(d.skillDescriptionToken)));
         }
 
         [Fact]

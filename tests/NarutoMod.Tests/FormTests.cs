@@ -285,6 +285,11 @@ namespace NarutoMod.Tests
             Assert.True(Part("meshNarutoBody").activeSelf);
             Assert.NotEqual(baseEyes, Mat("meshNarutoEyes").name);
             Assert.Contains("NarutoChakraBurst", EffectManager.StandInSpawned);
+            Assert.True(Part("meshNarutoMouth").activeSelf);
+            EnterForm(body, 1); // Nine-Tails swaps the mouth
+            Host.Step(Host.Frame);
+            Assert.True(Part("meshNarutoMouthNT").activeSelf);
+            Assert.False(Part("meshNarutoMouth").activeSelf);
             EnterForm(body, 5); // Six Paths: the cloak shows while fighting (charging counts)
             Host.Step(0.2f);
             Assert.False(Part("meshNarutoSP_Cloak").activeSelf);

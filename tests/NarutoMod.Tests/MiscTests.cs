@@ -331,15 +331,11 @@ namespace NarutoMod.Tests
         public void MonsterNarutoMasterFightsAnEnemyOfTheOtherTeam()
         {
             var player = Host.Ready();
-            var prefab = RoR2.ContentManagement.ContentManager.StandInPacks.SelectMany(p => p.masterPrefabs).First(m => m.name == "NarutoMonsterMaster");
+            var prefab = MasterCatalog.FindMasterPrefab("NarutoMonsterMaster");
             Assert.Equal(5, prefab.GetComponents<RoR2.CharacterAI.AISkillDriver>().Length);
-            var master = UnityEngine.Object.Instantiate(prefab).GetComponent<CharacterMaster>();
-            // it joins the monsters once out of its spawn state, so its first button press lands in NarutoMain
-            master.teamIndex = TeamIndex.Player;
-            var ai = master.Respawn(new Vector3(0f, 0f, 8f), Quaternion.Euler(0f, 180f, 0f));
-            Assert.True(Host.Until(() => Host.Machine(ai, "Body").state is NarutoMain, 3f));
-            master.teamIndex = ai.teamComponent.teamIndex = TeamIndex.Monster;
-            Assert.True(Host.Until(() => player.healthComponent.health < player.healthComponent.fullHealth, 5f));
+            var ai = new MasterSummon { masterPrefab = prefab, position = new Vector3(0f, 1f, 30f), teamIndexOverride = TeamIndex.Monster }.Perform().GetBody();
+            Assert.True(Host.Until(() => RasenshurikenProjectile.AnyOwnedBy(ai.gameObject), 5f));   // thrown from range, a fresh press after the spawn
+            Assert.True(Host.Until(() => player.healthComponent.health < player.healthComponent.fullHealth, 2f));
         }
 
         [Fact]

@@ -193,11 +193,13 @@ namespace NarutoMod.Tests
             var body = Host.Ready();
             Equip(body.skillLocator.special, "NarutoExplosiveKunai");
             var enemy = Host.Enemy(new Vector3(0f, 0f, 20f), 1e6f);
+            var beside = Host.Enemy(new Vector3(NarutoTuning.KunaiRadius.Value * 0.8f, 0f, 20f), 1e6f);   // off the flight line, in the blast
             using var log = new HitLog(enemy.healthComponent);
             Host.Tap(KeyCode.R);
             Assert.IsType<ThrowBomb>(Host.Machine(body, "Weapon2").state);
             Assert.True(Host.Until(() => log.hits.Count > 0, 1.5f));
             Assert.Equal(body.damage * NarutoTuning.KunaiDamage.Value, log.Total, 1);
+            Assert.True(beside.healthComponent.health < beside.healthComponent.fullHealth);
         }
 
         // ---- job 13: kunai throw with charges ----

@@ -722,9 +722,18 @@ namespace NarutoMod.Survivors.Naruto.Components
             lastButtons = buttons;
             mimicSendTimer = 0.1f;
             var aim = bank.GetAimRay();
-            Vector3 point = Physics.Raycast(aim, out var hit, 200f,
-                                            LayerIndex.world.mask | LayerIndex.entityPrecise.mask,
-                                            QueryTriggerInteraction.Ignore) ? hit.point : aim.GetPoint(60f);
+            // the first thing under the crosshair past Naruto himself and his clones
+            Vector3 point = aim.GetPoint(60f);
+            var hits = Physics.RaycastAll(aim, 200f, LayerIndex.world.mask | LayerIndex.entityPrecise.mask, QueryTriggerInteraction.Ignore);
+            System.Array.Sort(hits, (a, b) => a.distance.CompareTo(b.distance));
+            foreach (var h in hits)
+            {
+                var hb = h.collider ? h.collider.GetComponent<HurtBox>() : null;
+                var hit = hb && hb.healthComponent ? hb.healthComponent.body : null;
+                if (hit && (hit == body || NarutoClones.IsClone(hit))) continue;
+                point = h.point;
+                break;
+            }
             NarutoClones.SendMimic(body, new NarutoClones.MimicInput
             {
                 buttons = buttons,

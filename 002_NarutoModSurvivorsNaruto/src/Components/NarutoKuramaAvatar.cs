@@ -349,6 +349,7 @@ namespace NarutoMod.Survivors.Naruto.Components
                 // when Version changes, such as a form switch from 4 to 5.
                 MuteOwnEffects();
                 if (Version != lookVersion) ApplyVersionLook();
+                SetOverrides(true);
             }
             if (Owner) OwnerUpdate();
         }
@@ -960,15 +961,22 @@ namespace NarutoMod.Survivors.Naruto.Components
         void SetOverrides(bool on)
         {
             SkillLocator loc = body ? body.skillLocator : null;
-            // Does nothing without a skill locator or when the state is unchanged, so overrides
-            // are never added or removed twice.
-            if (!loc || on == overridden) return;
+            if (!loc) return;
+            // R: the Tailed Beast Bomb in the Kurama version, the giant Rasenshuriken in Six Paths;
+            // a 4 <-> 5 flip while the avatar is up swaps the special alone.
+            SkillDef versionSpecial = Version == SixPaths ? rasenshurikenDef : bombDef;
+            if (on && overridden && specialDef != versionSpecial && loc.special && specialDef && versionSpecial)
+            {
+                loc.special.UnsetSkillOverride(this, specialDef, GenericSkill.SkillOverridePriority.Replacement);
+                loc.special.SetSkillOverride(this, specialDef = versionSpecial, GenericSkill.SkillOverridePriority.Replacement);
+            }
+            // Does nothing when the state is unchanged, so overrides are never added or removed twice.
+            if (on == overridden) return;
             overridden = on;
             Apply(loc.primary, clawDef);
             Apply(loc.secondary, slamDef);
             Apply(loc.utility, dashDef);
-            // R: the Tailed Beast Bomb in the Kurama version, the giant Rasenshuriken in Six Paths.
-            if (on) specialDef = Version == SixPaths ? rasenshurikenDef : bombDef;
+            if (on) specialDef = versionSpecial;
             Apply(loc.special, specialDef);
             void Apply(GenericSkill g, SkillDef d)
             {

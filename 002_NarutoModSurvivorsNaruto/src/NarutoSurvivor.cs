@@ -192,10 +192,13 @@ namespace NarutoMod.Survivors.Naruto
                 throwKunaiDef.baseRechargeInterval = NarutoTuning.ThrowCooldown.Value;
                 throwKunaiDef.baseMaxStock = NarutoTuning.ThrowCharges.Value;
             }
-            if (Components.NarutoKuramaAvatar.slamDef) Components.NarutoKuramaAvatar.slamDef.baseRechargeInterval = NarutoTuning.AvatarRoarCooldown.Value;
-            if (Components.NarutoKuramaAvatar.dashDef) Components.NarutoKuramaAvatar.dashDef.baseRechargeInterval = NarutoTuning.AvatarDashCooldown.Value;
-            if (Components.NarutoKuramaAvatar.rasenshurikenDef) Components.NarutoKuramaAvatar.rasenshurikenDef.baseRechargeInterval = NarutoTuning.RasenshurikenCooldown.Value;
-            if (Components.NarutoKuramaAvatar.bombDef) Components.NarutoKuramaAvatar.bombDef.baseRechargeInterval = NarutoTuning.AvatarBombCooldown.Value;
+            // the Kurama avatar's skills (the claw has no cooldown)
+            SkillDef roarDef = Components.NarutoKuramaAvatar.slamDef, avatarDashDef = Components.NarutoKuramaAvatar.dashDef;
+            SkillDef avatarShurikenDef = Components.NarutoKuramaAvatar.rasenshurikenDef, bombDef = Components.NarutoKuramaAvatar.bombDef;
+            if (roarDef) roarDef.baseRechargeInterval = NarutoTuning.AvatarRoarCooldown.Value;
+            if (avatarDashDef) avatarDashDef.baseRechargeInterval = NarutoTuning.AvatarDashCooldown.Value;
+            if (avatarShurikenDef) avatarShurikenDef.baseRechargeInterval = NarutoTuning.RasenshurikenCooldown.Value;
+            if (bombDef) bombDef.baseRechargeInterval = NarutoTuning.AvatarBombCooldown.Value;
             NarutoAssets.ApplyKunaiTuning();
             // the custom tooltips are generated from tuning — refresh them
             NarutoTokens.AddNarutoTokens();

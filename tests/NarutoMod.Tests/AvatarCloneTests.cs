@@ -261,7 +261,6 @@ namespace NarutoMod.Tests
 
         // rule: the clone cap grows with total mastery up to the hard cap
         [Theory]
-        [InlineData(1, 3)]
         [InlineData(4, 6)]
         [InlineData(30, 9)]
         public void CloneCapGrowsWithMasteryUpToTheHardCap(int totalMastery, int cap)

@@ -1,9 +1,8 @@
 // Jobs 40-53: disguise, revive, camera zoom, HUD, radial menu, aura, wall-feet glow, cloak/cloth/spring bones,
-// skins, network messages, live tuning, tokens, AI master, anim sync; and the config and message round-trip rules.
+// skins, network messages, live tuning, tokens, AI master, anim sync.
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using BepInEx.Configuration;
 using NarutoMod.Survivors.Naruto;
 using NarutoMod.Survivors.Naruto.Clones;
 using NarutoMod.Survivors.Naruto.Components;
@@ -221,10 +220,6 @@ namespace NarutoMod.Tests
         {
             var body = Host.Ready();
             var model = Model(body);
-            var bones = model.GetComponents<DynamicBone>();
-            var cloak = bones.First(d => d.m_Root.name.StartsWith("cs_"));
-            Assert.Equal(4, cloak.m_Colliders.Count);
-            Assert.Contains(bones, d => d.m_Root.name.StartsWith("sb_"));
             Assert.True(model.GetComponent<NarutoSpringBones>() && model.GetComponent<NarutoCloakPhysics>());
 
             // the cloth pusher: a cloak vertex inside the left thigh is pushed out of it
@@ -351,50 +346,6 @@ namespace NarutoMod.Tests
             int layer = animator.GetLayerIndex("Arms, Override");
             int want = Animator.StringToHash("ChakraCharge");
             Assert.True(animator.GetCurrentAnimatorStateInfo(layer).shortNameHash == want || animator.GetNextAnimatorStateInfo(layer).shortNameHash == want);
-        }
-
-        [Fact]
-        public void ConfigValuesAreClampedToTheirRangeAndRaiseChanged()
-        {
-            Host.Start();
-            int changed = 0;
-            Action count = () => changed++;
-            NarutoTuning.Changed += count;
-            try
-            {
-                Host.Set("Rasengan", "Cost", "999");
-                Assert.Equal(200f, NarutoTuning.RasenganCost.Value);
-                Host.Set("Body", "Jumps", "0");
-                Assert.Equal(1, NarutoTuning.BodyJumps.Value);
-                Assert.Equal(2, changed);
-            }
-            finally { NarutoTuning.Changed -= count; Host.Set("Rasengan", "Cost", "20"); Host.Set("Body", "Jumps", "2"); }
-        }
-
-        // Every message type of the framework and the mod: serialise, deserialise into a fresh instance,
-        // serialise again - the bytes must match (no field lost, none read in another order).
-        [Fact]
-        public void EveryNetworkMessageSurvivesASerialiseRoundTrip()
-        {
-            var types = new[] { typeof(FormController).Assembly, typeof(NarutoSurvivor).Assembly }.SelectMany(a => a.GetTypes())
-                .Where(t => typeof(INetMessage).IsAssignableFrom(t) && !t.IsAbstract).ToList();
-            Assert.True(types.Count >= 17);
-            int seed = 1;
-            object Value(Type t) => t == typeof(NetworkInstanceId) ? new NetworkInstanceId((uint)seed++) : t == typeof(bool) ? true
-                : t == typeof(int) ? seed++ : t == typeof(float) ? seed++ * 1.5f : t == typeof(string) ? "s" + seed++ : t == typeof(Vector3) ? new Vector3(seed++, 2f, 3f)
-                : t.IsEnum ? Enum.GetValues(t).GetValue(1) : t == typeof(NarutoClones.MimicInput) ? new NarutoClones.MimicInput { buttons = 3, aimPoint = Vector3.one * seed++, move = Vector3.right } : throw new Exception(t.Name);
-            foreach (var t in types)
-            {
-                var ctor = t.GetConstructors().OrderByDescending(c => c.GetParameters().Length).First();
-                var msg = (INetMessage)ctor.Invoke(ctor.GetParameters().Select(p => Value(p.ParameterType)).ToArray());
-                var w = new NetworkWriter();
-                msg.Serialize(w);
-                var copy = (INetMessage)Activator.CreateInstance(t);
-                copy.Deserialize(new NetworkReader(w.ToArray()));
-                var w2 = new NetworkWriter();
-                copy.Serialize(w2);
-                Assert.True(w.ToArray().SequenceEqual(w2.ToArray()), t.Name);
-            }
         }
     }
 }

@@ -237,13 +237,11 @@ namespace NarutoMod.Tests
 
         // ---- rules: SurfaceWalker attach/detach ----
 
-        [Theory]
-        [InlineData(true)]
-        [InlineData(false)]
-        public void AttachesToTheWallOnlyWhenWallsAreEnabled(bool enabled)
+        [Fact] // enabled, it attaches: RunningIntoTheWallWalksUpItTiltsTheModelAndSyncs
+        public void AttachesToTheWallOnlyWhenWallsAreEnabled()
         {
             var body = Host.Ready();
-            Host.Set("Wall", "Enabled", enabled ? "true" : "false");
+            Host.Set("Wall", "Enabled", "false");
             try
             {
                 var walker = body.GetComponent<SurfaceWalker>();
@@ -251,8 +249,8 @@ namespace NarutoMod.Tests
                 Host.Hold(KeyCode.W);
                 Host.Step(1.5f);
                 Host.Release(KeyCode.W);
-                Assert.Equal(enabled, walker.onWall);
-                Assert.Equal(enabled, body.transform.position.y > 2f);
+                Assert.False(walker.onWall);
+                Assert.False(body.transform.position.y > 2f);
             }
             finally { Host.Set("Wall", "Enabled", "true"); }
         }

@@ -98,7 +98,10 @@ namespace NarutoMod.Survivors.Naruto.SkillStates
                         }
                         // A target further below than the dive's height tolerance gets the axe kick.
                         Vector3 from = characterBody ? characterBody.corePosition : transform.position;
-                        var low = air.flying ? null : NarutoDivePunch.FindTarget(gameObject, GetTeam(), GetAimRay(), new Vector3(0f, float.NegativeInfinity, 0f));
+                        // The dive's search keeps only targets above from.y less its tolerance; given a floor
+                        // at the bottom of the world, it keeps targets at any height.
+                        Vector3 worldBottom = Vector3.down * float.MaxValue;
+                        var low = air.flying ? null : NarutoDivePunch.FindTarget(gameObject, GetTeam(), GetAimRay(), worldBottom);
                         if (low && low.healthComponent && low.healthComponent.body
                             && low.healthComponent.body.corePosition.y < from.y - NarutoTuning.DivepunchHeightTolerance.Value)
                         {

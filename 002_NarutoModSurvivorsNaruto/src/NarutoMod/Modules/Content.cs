@@ -32,7 +32,6 @@ namespace NarutoMod.Modules
         internal static void AddMasterPrefab(GameObject masterPrefab) { masterPrefabs.Add(masterPrefab); }
         public static void AddProjectilePrefab(GameObject projectilePrefab) { projectilePrefabs.Add(projectilePrefab); }
         internal static void AddSurvivorDef(SurvivorDef survivorDef) { survivorDefs.Add(survivorDef); }
-        internal static void AddUnlockableDef(UnlockableDef unlockableDef) { unlockableDefs.Add(unlockableDef); }
         internal static void AddSkillFamily(SkillFamily skillFamily) { skillFamilies.Add(skillFamily); }
         internal static void AddSkillDef(SkillDef skillDef) { skillDefs.Add(skillDef); }
         public static void AddEntityState(Type entityState) { entityStates.Add(entityState); }

@@ -278,7 +278,9 @@ namespace NarutoMod.Tests
             Assert.True(Host.Until(() => walker.onWall, 1.5f));
             Assert.True(Host.Until(() => !walker.onWall, 1.5f));
             Host.Release(KeyCode.W);
-            Assert.True(body.footPosition.y > 2.5f && body.characterMotor.velocity.y > 0f, "hops off the top: " + body.footPosition);
+            Assert.True(body.footPosition.y > 2.5f, "over the top: " + body.footPosition);
+            // The hop off the top (less the detaching frame's gravity), on a wall facing +x too.
+            Assert.InRange(body.characterMotor.velocity.y, body.jumpPower * 0.6f - 2f, body.jumpPower * 0.6f);
         }
     }
 }

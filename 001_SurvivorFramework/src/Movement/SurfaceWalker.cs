@@ -350,7 +350,12 @@ namespace SurvivorFramework.Movement
             if (turning) Broadcast();
         }
 
-        Vector3 SurfaceUp() => (surfaceRot * Vector3.forward).normalized;
+        Vector3 SurfaceUp()
+        {
+            // Up the surface: world up laid onto it; on a flat ceiling, the carried frame's forward.
+            Vector3 up = Vector3.ProjectOnPlane(Vector3.up, surfaceNormal);
+            return up.sqrMagnitude > 0.01f ? up.normalized : (surfaceRot * Vector3.forward).normalized;
+        }
 
         /// <summary>Locks the current direction of travel while the same input stays held.</summary>
         void StartLatch()

@@ -494,7 +494,7 @@ namespace NarutoMod.Survivors.Naruto.SkillStates
             if (!Mathf.Approximately(alpha, lastAlpha) || tintChanged || tint != Color.white)
             {
                 lastAlpha = alpha;
-                bool needRepaint = tintChanged && tint != Color.white;
+                bool needRepaint = tintChanged;
                 lastTint = tint;
                 foreach (var rend in rends)
                     if (rend && !(halo && rend.transform == halo))

@@ -140,7 +140,7 @@ namespace NarutoMod.Survivors.Naruto.SkillStates
 
             hitStopDuration = finisher ? 0.06f : 0.02f;
             attackRecoil = 0.5f;
-            hitHopVelocity = finisher ? 8f : 4f;
+            if (airborne) hitHopVelocity = finisher ? 8f : 4f;
 
             swingSoundString = "HenrySwordSwing";
             hitSoundString = "";

@@ -29,7 +29,7 @@ namespace NarutoMod.Survivors.Naruto
             foreach (var form in NarutoTuning.Forms)
                 formBuffs[form.order] = Content.CreateAndAddBuff(
                     "NarutoForm_" + form.id, formIcon, FormColors[form.order], false, false);
-            avatarBuff = Content.CreateAndAddBuff("NarutoKuramaAvatar", formIcon, FormColors[4], false, false);
+            avatarBuff = Content.CreateAndAddBuff("NarutoKuramaAvatar", formIcon, FormColors[Components.NarutoKuramaAvatar.RequiredForm], false, false);
         }
 
         // One buff per form, indexed by form order (0 = normal).

@@ -28,8 +28,8 @@ namespace NarutoMod.Survivors.Naruto {
 
             float m1 = NarutoTuning.M1HitDamage.Value;
             float m1b = m1 * NarutoTuning.M1FinisherMult.Value;
-            float rs1 = NarutoTuning.RasenganDamage.Value;
-            float rs2 = NarutoTuning.RasenganDamagePerChargeSecond.Value;
+            float rsBase = NarutoTuning.RasenganDamage.Value;
+            float rsPerSecond = NarutoTuning.RasenganDamagePerChargeSecond.Value;
             float rsMax = SkillStates.RasenganCharge.MaxChargeFor(null);
             string chakraKey = K(NarutoTuning.InputChakraCharge);
             string wheelKey = K(NarutoTuning.InputFormWheel);
@@ -111,8 +111,8 @@ namespace NarutoMod.Survivors.Naruto {
             Language.Add(prefix + "SECONDARY_RASENGAN_NAME", "Rasengan");
             Language.Add(prefix + "SECONDARY_RASENGAN_DESCRIPTION",
                 $"Costs <style=cIsUtility>{Num(NarutoTuning.RasenganCost.Value)} chakra</style>. " +
-                $"Dash at an enemy and grind a Rasengan into it for {Dmg(rs1)}. " +
-                $"<style=cIsDamage>Hold</style> to grow it, up to {Dmg(rs1 + rs2 * rsMax)}.");
+                $"Dash at an enemy and grind a Rasengan into it for {Dmg(rsBase)}. " +
+                $"<style=cIsDamage>Hold</style> to grow it, up to {Dmg(rsBase + rsPerSecond * rsMax)}.");
 
             Language.Add(prefix + "SECONDARY_GUN_NAME", "Handgun");
             Language.Add(prefix + "SECONDARY_GUN_DESCRIPTION", $"<style=cIsUtility>Agile.</style>" +

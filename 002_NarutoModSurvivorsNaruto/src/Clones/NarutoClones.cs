@@ -69,10 +69,10 @@ namespace NarutoMod.Survivors.Naruto.Clones
             ApplyPrefabStats();
 
             // The Body machine starts straight in its main state.
-            foreach (var atk in bodyPrefab.GetComponents<EntityStateMachine>())
+            foreach (var machine in bodyPrefab.GetComponents<EntityStateMachine>())
             {
-                if (atk.customName == "Body")
-                    atk.initialStateType = atk.mainStateType;
+                if (machine.customName == "Body")
+                    machine.initialStateType = machine.mainStateType;
             }
             cb.preferredInitialStateType = new SerializableEntityStateType(typeof(NarutoMod.Survivors.Naruto.SkillStates.NarutoMain));
 
@@ -285,12 +285,12 @@ namespace NarutoMod.Survivors.Naruto.Clones
 
 			// Clones are spread evenly around a random starting angle, each at a short random distance.
 			float rise = Mathf.Max(0.5f, owner.corePosition.y - owner.footPosition.y);
-			float facingRad = Random.Range(0f, 360f);
+			float startDeg = Random.Range(0f, 360f);
 			int made = 0;
 			for (int i = 0; i < room; i++)
 			{
 				// Even spacing with a little jitter so one volley doesn't land as a perfect ring.
-				float rad = (facingRad + i * (360f / room) + Random.Range(-12f, 12f)) * Mathf.Deg2Rad;
+				float rad = (startDeg + i * (360f / room) + Random.Range(-12f, 12f)) * Mathf.Deg2Rad;
 				// Large squads alternate between an inner and an outer ring.
 				float distance = Random.Range(1.6f, 3.2f) + (room > 10 ? 1.2f : 0f) * (i % 2);
 				var spot = SpawnSpot(owner, new Vector3(Mathf.Sin(rad), 0f, Mathf.Cos(rad)) * distance);
@@ -298,7 +298,7 @@ namespace NarutoMod.Survivors.Naruto.Clones
                 var facingRot = Quaternion.LookRotation(owner.characterDirection ? owner.characterDirection.forward
                     : owner.transform.forward);
 
-                var go = new MasterSummon
+                var cloneMaster = new MasterSummon
 				{
 					masterPrefab = masterPrefab,
                     position = spot + Vector3.up * rise, rotation = facingRot,
@@ -309,9 +309,9 @@ namespace NarutoMod.Survivors.Naruto.Clones
 					inventoryToCopy = NarutoTuning.CloneInheritItems.Value && owner.inventory ? owner.inventory : null,
 				}.Perform();
 
-				if (!go) continue;
+				if (!cloneMaster) continue;
 				made++;
-				var brain = go.GetComponent<NarutoCloneBrain>();
+				var brain = cloneMaster.GetComponent<NarutoCloneBrain>();
 				if (brain) brain.RefreshStatsNow();
 				VanillaEffects.Spawn(Smoke(), spot + Vector3.up * 0.6f, 1.2f, true);
 			}
@@ -604,11 +604,11 @@ namespace NarutoMod.Survivors.Naruto.Clones
 			SurvivorFramework.Skills.ResourceSkillDef.costMultiplier = slot =>
 			{
 				var body = slot ? slot.characterBody : null;
-				var clone = body ? body.GetComponent<NarutoCloneController>() : null;
-				if (!clone || !body.skillLocator) return 1f;
+				var cloneCtl = body ? body.GetComponent<NarutoCloneController>() : null;
+				if (!cloneCtl || !body.skillLocator) return 1f;
 
 				return (slot == body.skillLocator.secondary || slot == body.skillLocator.special)
-					? clone.MimicCostMult : 1f;
+					? cloneCtl.MimicCostMult : 1f;
 			};
 
 			NarutoTuning.Changed += ApplyPrefabStats;

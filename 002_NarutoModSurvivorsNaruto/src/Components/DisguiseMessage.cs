@@ -38,8 +38,8 @@ namespace NarutoMod.Survivors.Naruto.Components
                 return;
             }
             // Relay back: everyone now sees the disguise, not just the caster.
-            var obj2 = ClientScene.FindLocalObject(bodyId);
-            var c = obj2 ? obj2.GetComponent<NarutoDisguise>() : null;
+            var clientObj = ClientScene.FindLocalObject(bodyId);
+            var c = clientObj ? clientObj.GetComponent<NarutoDisguise>() : null;
             if (c) c.ApplyLocal(k, index, true);
         }
     }

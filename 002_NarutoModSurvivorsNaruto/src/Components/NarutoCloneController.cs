@@ -382,13 +382,13 @@ namespace NarutoMod.Survivors.Naruto.Components
         CharacterMaster PickSingle(CloneCommand cmd, GameObject target, CharacterBody ally, Ray aim, bool peek, out CloneCommand resolved)
         {
             resolved = cmd;
-            var list = PriorityList(aim, out CharacterMaster lastLooked);
+            var list = PriorityList(aim, out CharacterMaster looked);
             // The clone under the crosshair takes the order first.
-            if (lastLooked && (cmd != CloneCommand.Charge || !Charging(lastLooked)))
+            if (looked && (cmd != CloneCommand.Charge || !Charging(looked)))
             {
-                if (cmd == CloneCommand.Follow && !ally) resolved = FollowingMe(lastLooked) ? CloneCommand.Stay : CloneCommand.Follow;
-                if (!peek) { chainCmd = cmd; chainDone.Add(lastLooked.netId); }
-                return lastLooked;
+                if (cmd == CloneCommand.Follow && !ally) resolved = FollowingMe(looked) ? CloneCommand.Stay : CloneCommand.Follow;
+                if (!peek) { chainCmd = cmd; chainDone.Add(looked.netId); }
+                return looked;
             }
             bool same = chainCmd == cmd;
             CloneCommand? dir = same ? fsDir : null; // the next clone resolves this chain's way
@@ -482,7 +482,7 @@ namespace NarutoMod.Survivors.Naruto.Components
 
         void BuildWheel()
         {
-            var spin = new Color(0.35f, 0.75f, 1f);
+            var followColor = new Color(0.35f, 0.75f, 1f);
             Color attackRed = new Color(1f, 0.35f, 0.25f);
             Color mimicColor = new Color(1f, 0.75f, 0.2f);
             Color cloneBlue = NarutoChakraController.ChakraBlue;
@@ -490,7 +490,7 @@ namespace NarutoMod.Survivors.Naruto.Components
             float chargeRate = NarutoTuning.ChakraChargeCloneRate.Value;
             wheel.items = new RadialMenu.Item[]
             {
-                FollowStayItem(spin),
+                FollowStayItem(followColor),
                 Item("Attack", "At", attackRed, CountWith(CloneCommand.Attack), "attacking",
                     "All clones go after the enemy under your crosshair; with none, each goes for the enemy nearest to it. They keep hunting new enemies until you call them back (Follow). They leap at flyers and use the odd Rasengan."),
                 Item("Mimic me", "Mi", mimicColor, CountWith(CloneCommand.Mimic), "mimicking",
@@ -504,7 +504,7 @@ namespace NarutoMod.Survivors.Naruto.Components
             wheel.idleTitle = aliveCount + " / " + Cap + " clones";
             int sel = System.Array.IndexOf(WheelCmds, lastCommand);
             wheel.idleDetail = (NarutoTuning.ChakraCloneReserve.Value * aliveCount).ToString("0") + " chakra reserved\nSelected: " + (sel >= 0 ? WheelNames[sel] : "-");
-            wheel.idleColor = spin;
+            wheel.idleColor = followColor;
             wheel.drawUnder = null;
             wheel.underHeight = 0f;
             wheel.drawSide = DrawSidePanel;
@@ -557,23 +557,23 @@ namespace NarutoMod.Survivors.Naruto.Components
             else
             { foreach (var m in clones) if (m)
             {
-                bool t = cmd == CloneCommand.Dismiss || cmd == CloneCommand.Charge;
-                if (t || !Charging(m)) affected.Add(m);
+                bool reachesCharging = cmd == CloneCommand.Dismiss || cmd == CloneCommand.Charge;
+                if (reachesCharging || !Charging(m)) affected.Add(m);
             }
             if (affected.Count == 0) { Toast("Every clone is charging chakra"); return; }
             }
             // Follow toggles: if most clones are following you, they hold here instead.
             if (!one && cmd == CloneCommand.Follow && !ally)
             {
-                int out_ = 0;
+                int following = 0;
                 foreach (var m in affected)
                 {
                     CloneCommand c = OrderOf(m);
                     GameObject lead;
                     bool leadAlive = leaders.TryGetValue(m.netId, out lead) && NarutoClones.Alive(lead);
-                    if ((c == CloneCommand.Follow || c == CloneCommand.FollowFight) && !leadAlive) out_++;
+                    if ((c == CloneCommand.Follow || c == CloneCommand.FollowFight) && !leadAlive) following++;
                 }
-                if (out_ * 2 > affected.Count) cmd = CloneCommand.Stay;
+                if (following * 2 > affected.Count) cmd = CloneCommand.Stay;
             }
             // Giving all clones an order most of them already carry calls them back, unless an
             // attack is aimed at a new enemy.
@@ -710,13 +710,13 @@ namespace NarutoMod.Survivors.Naruto.Components
             byte buttons = 0;
             if (!isSummoning)
             {
-                if (bank.skill1.down) buttons |= 1;
+                if (bank.skill1.down) buttons |= NarutoClones.BtnPrimary;
                 if (!weaponMachine) weaponMachine = EntityStateMachine.FindByCustomName(gameObject, "Weapon");
-                if (weaponMachine && weaponMachine.state is RasenganCharge) buttons |= 2;
-                if (Time.time < specialPulseUntil) buttons |= 8;
-                if (weaponMachine && weaponMachine.state is RasenshurikenCharge rc && rc.Holding) buttons |= 8;
+                if (weaponMachine && weaponMachine.state is RasenganCharge) buttons |= NarutoClones.BtnSecondary;
+                if (Time.time < specialPulseUntil) buttons |= NarutoClones.BtnSpecial;
+                if (weaponMachine && weaponMachine.state is RasenshurikenCharge rc && rc.Holding) buttons |= NarutoClones.BtnSpecial;
             }
-            if (body.isSprinting) buttons |= 32;
+            if (body.isSprinting) buttons |= NarutoClones.BtnSprint;
             mimicSendTimer -= Time.fixedDeltaTime;
             if (buttons == lastButtons && mimicSendTimer > 0f) return;
             lastButtons = buttons;

@@ -395,7 +395,7 @@ namespace NarutoMod.Survivors.Naruto.Components
             Vector3 feet = body.footPosition;
             return !Physics.CheckCapsule(feet + Vector3.up * (radius + 0.6f),
                                          feet + Vector3.up * Mathf.Max(radius + 0.6f, h - radius),
-                                         radius * 0.9f, (int)LayerIndex.world.mask, QueryTriggerInteraction.Ignore);
+                                         radius * 0.9f, LayerIndex.world.mask, QueryTriggerInteraction.Ignore);
         }
 
         /// <summary>The one on/off switch: spends the cost, selects the version's form and applies the buff on the server.</summary>

@@ -24,8 +24,7 @@ namespace NarutoMod.Survivors.Naruto.SkillStates
 
         void Update()
         {
-            bool first = !started;
-            if (first)
+            if (!started)
             {
                 started = true;
                 // The extra 0.35s is the fade tail, so the blast stays fully visible for the whole

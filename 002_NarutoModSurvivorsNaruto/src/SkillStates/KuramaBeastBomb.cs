@@ -16,9 +16,9 @@ namespace NarutoMod.Survivors.Naruto.SkillStates
     /// <summary>Tailed Beast Ball — forming at the mouth, held until released, then hurled (power scales with hold).</summary>
     public class KuramaBeastBomb : KuramaAvatarSkill, IRooted
     {
-        private const float L1 = 2.0333333f;   // Tail_Beast_Ball_Form animation length
-        private const float L2 = 1.4666667f;   // Beast_Ball_Loop_Idle_Float length (per loop)
-        private const float L3 = 1.3666667f;   // Tail_Beast_Ball_Release animation length
+        private const float FormLen = 2.0333333f;   // Tail_Beast_Ball_Form animation length
+        private const float LoopLen = 1.4666667f;   // Beast_Ball_Loop_Idle_Float length (per loop)
+        private const float ReleaseLen = 1.3666667f;   // Tail_Beast_Ball_Release animation length
         private const float FireAt = 0.30f;    // release frame
         private const float FormTime = 0.8f;
         private GameObject ball;
@@ -37,10 +37,10 @@ namespace NarutoMod.Survivors.Naruto.SkillStates
         public override void OnEnter()
         {
             base.OnEnter();
-            Anim("Skill1", L1, 1f);
+            Anim("Skill1", FormLen, 1f);
             // The form animation plays once, and the loop animation first starts when fixedAge
             // passes the form animation's length.
-            nextLoop = L1;
+            nextLoop = FormLen;
             ball = MakeBall();
             Util.PlaySound("Play_voidman_m2_chargeUp", gameObject);
         }
@@ -66,7 +66,7 @@ namespace NarutoMod.Survivors.Naruto.SkillStates
                 // The ball starts at 0.3 of full size and reaches full size only at full charge.
                 // At fixedAge 0.4 with no charge, t = 0.05 * 0.5 and grow is about 0.32. Once
                 // formed with half charge, t = 0.5 and grow = 0.65. At full charge, grow = 1.
-                float grow = Mathf.Lerp(FireAt, 1f, Mathf.Max(0.05f, Frac) * Mathf.Clamp01(fixedAge / FormTime));
+                float grow = Mathf.Lerp(0.3f, 1f, Mathf.Max(0.05f, Frac) * Mathf.Clamp01(fixedAge / FormTime));
                 return FullDiameter * grow;
             }
         }
@@ -76,7 +76,7 @@ namespace NarutoMod.Survivors.Naruto.SkillStates
             // With no lip bone the base point falls back to a spot above and ahead of the feet.
             // Either way it is pushed forward by half the diameter plus a small margin, so the
             // ball's surface sits at the mouth and the ball grows outward.
-            return (lip ? lip.position : s.FootPublic + Vector3.up * KuramaAvatarSkill.H * 0.75f + s.ForwardPublic * KuramaAvatarSkill.H * FireAt)
+            return (lip ? lip.position : s.FootPublic + Vector3.up * KuramaAvatarSkill.H * 0.75f + s.ForwardPublic * KuramaAvatarSkill.H * 0.3f)
                 + s.ForwardPublic * (d * 0.5f + KuramaAvatarSkill.H * 0.03f);
         }
 
@@ -88,7 +88,7 @@ namespace NarutoMod.Survivors.Naruto.SkillStates
             // Placement uses the same Diameter as the scale, so the forward offset keeps pace as
             // the ball grows.
             ball.transform.position = MouthPoint(this, Diameter);
-            FormFx.LeakFx.SetOn(ball, Frac >= 1f ? FireAt : 1.3f);
+            FormFx.LeakFx.SetOn(ball, Frac >= 1f ? 0.3f : 1.3f);
         }
 
         public override void FixedUpdate()
@@ -98,7 +98,7 @@ namespace NarutoMod.Survivors.Naruto.SkillStates
             if (!thrown)
             {
                 if (isAuthority && activatorSkillSlot) activatorSkillSlot.rechargeStopwatch = 0f;   // technique slot can't cool down mid-form
-                if (fixedAge >= nextLoop) { Anim("Skill2", L2, 1f); nextLoop = fixedAge + L2; }
+                if (fixedAge >= nextLoop) { Anim("Skill2", LoopLen, 1f); nextLoop = fixedAge + LoopLen; }
                 // Only the authority reads input; other peers estimate charge from the time
                 // elapsed past FormTime, so their ball grows roughly in step.
                 if (isAuthority)
@@ -119,7 +119,7 @@ namespace NarutoMod.Survivors.Naruto.SkillStates
                     if (released && fixedAge >= FormTime)
                     {
                         thrown = true; thrownAt = fixedAge;
-                        Anim("Skill3", L3, 1f);
+                        Anim("Skill3", ReleaseLen, 1f);
                     }
                 }
                 else charge = Mathf.Clamp(fixedAge - FormTime, 0f, MaxCharge);
@@ -130,7 +130,7 @@ namespace NarutoMod.Survivors.Naruto.SkillStates
                 // authority ends the state, at 80% of the release animation, about 1.09 s after
                 // the throw began.
                 if (!fired && fixedAge >= thrownAt + FireAt) Fire();
-                if (isAuthority && fixedAge >= thrownAt + L3 * 0.8f) outer.SetNextStateToMain();
+                if (isAuthority && fixedAge >= thrownAt + ReleaseLen * 0.8f) outer.SetNextStateToMain();
             }
         }
 

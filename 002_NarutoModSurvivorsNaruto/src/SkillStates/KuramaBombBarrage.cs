@@ -16,7 +16,7 @@ namespace NarutoMod.Survivors.Naruto.SkillStates
     public class KuramaBombBarrage : KuramaAvatarSkill, IFormTechnique, IRooted
     {
         private const int Count = 4;
-        private const float L3 = 1.3666667f;   // Tail_Beast_Ball_Release animation length
+        private const float ReleaseLen = 1.3666667f;   // Tail_Beast_Ball_Release animation length
         private const float Lead = 0.18f;      // each ball forms in the hand just before it's thrown
         private GameObject ball;               // the ball currently forming/held in the hand
         private float ballAt = -1f;

@@ -18,9 +18,9 @@ namespace NarutoMod.Survivors.Naruto.SkillStates
     /// <summary>Yin-Yang Rasenshuriken — double Rasenshuriken, one held in each hand, released together in a line with the aim. Yin is held in the left hand, Yang in the right; thrown, each becomes its colour variant (ghost tint + matching projectile pair).</summary>
     public class KuramaYinYangRasenshuriken : KuramaAvatarSkill, IFormTechnique, IRooted
     {
-        private const float L1 = 2.0333333f;   // Pr_Rasen_Charging_Start: same grip pose as the Avatar's Rasenshuriken form
-        private const float L2 = 1.4666667f;   // Rasenshuriken_Loop_Idle: the loop pose while the hold continues
-        private const float L3 = 1.3666667f;   // Rasenshuriken_Announced_Finishing: the two-handed throw
+        private const float FormLen = 2.0333333f;   // Pr_Rasen_Charging_Start: same grip pose as the Avatar's Rasenshuriken form
+        private const float LoopLen = 1.4666667f;   // Rasenshuriken_Loop_Idle: the loop pose while the hold continues
+        private const float ThrowLen = 1.3666667f;   // Rasenshuriken_Announced_Finishing: the two-handed throw
         private const float FireAt = 0.30f;    // throw keyframe
         public static readonly Color YinTint = new Color(0.30f, 0.12f, 0.45f);   // purple Rasenshuriken
         public static readonly Color YangTint = new Color(1.00f, 0.97f, 0.88f);  // white Rasenshuriken
@@ -37,8 +37,8 @@ namespace NarutoMod.Survivors.Naruto.SkillStates
         public override void OnEnter()
         {
             base.OnEnter();
-            Anim("Skill1", L1, 1f);
-            nextLoop = L1;
+            Anim("Skill1", FormLen, 1f);
+            nextLoop = FormLen;
             // When Bone returns null, the orb is spawned on the character's own transform instead.
             yin = RasenshurikenVisuals.SpawnHeld(Bone("3nrv00t0 l hand") ?? transform);
             yang = RasenshurikenVisuals.SpawnHeld(Bone("3nrv00t0 r hand") ?? transform);
@@ -61,7 +61,7 @@ namespace NarutoMod.Survivors.Naruto.SkillStates
             FaceAim();
             if (!thrown)
             {
-                if (fixedAge >= nextLoop) { Anim("Skill2", L2, 1f); nextLoop = fixedAge + L2; }
+                if (fixedAge >= nextLoop) { Anim("Skill2", LoopLen, 1f); nextLoop = fixedAge + LoopLen; }
                 if (isAuthority)
                 {
                     if (!released && FormTech.Held(gameObject))
@@ -77,7 +77,7 @@ namespace NarutoMod.Survivors.Naruto.SkillStates
                     if (released && fixedAge >= FormTime)
                     {
                         thrown = true; thrownAt = fixedAge;
-                        Anim("Skill3", L3, 1f);
+                        Anim("Skill3", ThrowLen, 1f);
                     }
                 }
                 else charge = Mathf.Clamp(fixedAge - FormTime, 0f, MaxCharge);
@@ -95,7 +95,7 @@ namespace NarutoMod.Survivors.Naruto.SkillStates
                 // Fire runs everywhere for visuals and sound, but only the authority ends the
                 // state, at 80% of the throw animation.
                 if (!fired && fixedAge >= thrownAt + FireAt) Fire();
-                if (isAuthority && fixedAge >= thrownAt + L3 * 0.8f) outer.SetNextStateToMain();
+                if (isAuthority && fixedAge >= thrownAt + ThrowLen * 0.8f) outer.SetNextStateToMain();
             }
         }
 
@@ -115,8 +115,8 @@ namespace NarutoMod.Survivors.Naruto.SkillStates
             // the right, matching the hands that held them.
             Vector3 center = characterBody.corePosition;
             // throw from each orb's visual position (fallback: beside the matching arm), so the handoff has no jump
-            Vector3 hy = HeldPos(yin, center - transform.right * KuramaAvatarSkill.H * 0.2f),
-                    hg = HeldPos(yang, center + transform.right * KuramaAvatarSkill.H * 0.2f);
+            Vector3 yinFrom = HeldPos(yin, center - transform.right * KuramaAvatarSkill.H * 0.2f),
+                    yangFrom = HeldPos(yang, center + transform.right * KuramaAvatarSkill.H * 0.2f);
             if (yin) Destroy(yin);
             if (yang) Destroy(yang);
             yin = yang = null;
@@ -134,7 +134,7 @@ namespace NarutoMod.Survivors.Naruto.SkillStates
             float dmg = damageStat * Mathf.Lerp(NarutoTuning.RasenshurikenTickDamageMin.Value, NarutoTuning.RasenshurikenTickDamageMax.Value, frac) * NarutoTuning.AvatarRsDamageMult.Value * NarutoTuning.AvatarYinYangDamageMult.Value;
             // One crit roll is shared, so both projectiles crit together or not at all.
             bool crit = RollCrit();
-            foreach (var launch in new[] { (proj: AvatarProjectiles.yin, pos: hy), (proj: AvatarProjectiles.yang, pos: hg) })
+            foreach (var launch in new[] { (proj: AvatarProjectiles.yin, pos: yinFrom), (proj: AvatarProjectiles.yang, pos: yangFrom) })
             {
                 var dir = target - launch.pos;
                 if (dir.sqrMagnitude < 1f) dir = GetAimRay().direction;

@@ -236,8 +236,8 @@ namespace NarutoMod.Survivors.Naruto.SkillStates
 
         private void Impact()
         {
-            Vector3 origin = characterDirection ? characterDirection.forward : transform.forward;
-            origin.y = 0f; origin.Normalize();
+            Vector3 fwd = characterDirection ? characterDirection.forward : transform.forward;
+            fwd.y = 0f; fwd.Normalize();
             Vector3 pos = HeelPoint();
 
             // No falloff, so every enemy in radius takes full damage; the bonus force pushes them
@@ -252,7 +252,7 @@ namespace NarutoMod.Survivors.Naruto.SkillStates
                 radius = NarutoTuning.AirkickRadius.Value,
                 position = pos,
                 baseForce = 1800f,
-                bonusForce = Vector3.down * 900f + origin * 600f,
+                bonusForce = Vector3.down * 900f + fwd * 600f,
                 crit = RollCrit(),
                 damageType = DamageTypeCombo.GenericPrimary,
                 falloffModel = BlastAttack.FalloffModel.None,

@@ -21,8 +21,8 @@ namespace NarutoMod.Survivors.Naruto.SkillStates
 
         public static float Range(GameObject self)
         {
-            var body = self.GetComponent<CharacterMotor>();
-            var speed = body ? body.velocity.magnitude : 0f;
+            var motor = self.GetComponent<CharacterMotor>();
+            var speed = motor ? motor.velocity.magnitude : 0f;
             return NarutoTuning.DivepunchReach.Value + NarutoTuning.DivepunchRangePerSpeed.Value * speed;
         }
 

@@ -212,16 +212,16 @@ namespace NarutoMod.Survivors.Naruto.SkillStates
         public static GameObject SpawnHeld(Transform hand)
         {
             if (!model || !hand) return null;
-            var safe = new GameObject("RasenshurikenHeld");
-            safe.transform.SetParent(hand, false);
+            var held = new GameObject("RasenshurikenHeld");
+            held.transform.SetParent(hand, false);
             // Cancel the bone's scale so the prop keeps its own size.
             float s = Mathf.Max(0.0001f, hand.lossyScale.x);
-            safe.transform.localScale = Vector3.one / s;
-            var heldModel = Object.Instantiate(model, safe.transform, false);
+            held.transform.localScale = Vector3.one / s;
+            var heldModel = Object.Instantiate(model, held.transform, false);
             heldModel.name = "Model";
             heldModel.AddComponent<ChakraModelSpin>().worldFlat = true;
-            SetHeldSize(safe, 0.35f, 0f);
-            return safe;
+            SetHeldSize(held, 0.35f, 0f);
+            return held;
         }
 
         const float HeldDiameter = 1.5f;  // the hand pose diameter at full form
@@ -385,7 +385,7 @@ namespace NarutoMod.Survivors.Naruto.SkillStates
         Transform wind, disc, core, shell1, shell2;
         Renderer[] rends;
         MaterialPropertyBlock mpb;
-        float a1, a2, a3, a4, a5;
+        float windAngle, discAngle, shell1Angle, shell2Angle, coreAngle;
 
         void Awake()
         {
@@ -436,8 +436,8 @@ namespace NarutoMod.Survivors.Naruto.SkillStates
                 glowLight.intensity = 1f;
                 glowLight.shadows = LightShadows.None;
             }
-            a1 = Random.Range(0f, 360f);
-            a2 = Random.Range(0f, 360f);
+            windAngle = Random.Range(0f, 360f);
+            discAngle = Random.Range(0f, 360f);
         }
 
         void OnDestroy()
@@ -468,20 +468,20 @@ namespace NarutoMod.Survivors.Naruto.SkillStates
             // Per-part one-axis spins at different speeds, so the motion never
             // visibly loops.
             float dt = Time.deltaTime * speedMult;
-            a1 += 1500f * dt;
-            a2 += 950f * dt;
-            a3 += 720f * dt;
-            a4 += 520f * dt;
-            a5 += 300f * dt;
+            windAngle += 1500f * dt;
+            discAngle += 950f * dt;
+            shell1Angle += 720f * dt;
+            shell2Angle += 520f * dt;
+            coreAngle += 300f * dt;
             // Hand prop: orient the anchor to world-up every frame instead of the bone's pose.
             if (worldFlat) transform.rotation = Quaternion.identity;
-            if (wind) wind.localRotation = Quaternion.Euler(0f, a1, 0f);
+            if (wind) wind.localRotation = Quaternion.Euler(0f, windAngle, 0f);
             if (wind) wind.localScale = Vector3.one * Mathf.Clamp01(form);
-            if (disc) disc.localRotation = Quaternion.Euler(0f, a2, 0f);
+            if (disc) disc.localRotation = Quaternion.Euler(0f, discAngle, 0f);
             if (disc) disc.localScale = Vector3.one * Mathf.Clamp01(form * 1.15f);
-            if (shell1) shell1.localRotation = Quaternion.Euler(0f, a3, 0f);
-            if (shell2) shell2.localRotation = Quaternion.AngleAxis(-a4, new Vector3(1f, 1f, 0f).normalized);
-            if (core) core.localRotation = Quaternion.AngleAxis(a5, new Vector3(0f, 1f, 1f).normalized);
+            if (shell1) shell1.localRotation = Quaternion.Euler(0f, shell1Angle, 0f);
+            if (shell2) shell2.localRotation = Quaternion.AngleAxis(-shell2Angle, new Vector3(1f, 1f, 0f).normalized);
+            if (core) core.localRotation = Quaternion.AngleAxis(coreAngle, new Vector3(0f, 1f, 1f).normalized);
             if (halo)
             {
                 // chakra-pulse: the halo breathes
@@ -559,13 +559,13 @@ namespace NarutoMod.Survivors.Naruto.SkillStates
 
         void LateUpdate()
         {
-            var a = transform.parent;
-            if (!a) return;
+            var anchor = transform.parent;
+            if (!anchor) return;
             // level the aim for the offset: the disc never tilts, so it stays at the
             // player's back even as the aim changes.
             var f = Vector3.ProjectOnPlane(forward, Vector3.up);
             if (f.sqrMagnitude < 0.0001f) f = Vector3.forward;
-            transform.position = a.position + Vector3.up * lift
+            transform.position = anchor.position + Vector3.up * lift
                 - f.normalized * (diameter * 0.32f);
         }
     }

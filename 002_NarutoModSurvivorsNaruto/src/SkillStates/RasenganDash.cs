@@ -82,7 +82,7 @@ namespace NarutoMod.Survivors.Naruto.SkillStates
         private HurtBox ProbeContact(float radius)
         {
             Collider[] hits = Physics.OverlapSphere(base.transform.position + this.dashDir * 0.5f, radius,
-                (int)LayerIndex.entityPrecise.mask, QueryTriggerInteraction.UseGlobal);
+                LayerIndex.entityPrecise.mask, QueryTriggerInteraction.UseGlobal);
             TeamIndex team = base.GetTeam();
             foreach (Collider col in hits)
             {
@@ -223,11 +223,11 @@ namespace NarutoMod.Survivors.Naruto.SkillStates
                     : RasenganTargeting.Find(base.gameObject, base.GetTeam(), aim, range);
 
                 float catchUpRange = lockOn ? 0.4f * range : range;
-                float flashSpd = Mathf.Max(1f, NarutoTuning.RasenganDashSpeed.Value);
-                float flashDist = this.target
+                float dashSpeed = Mathf.Max(1f, NarutoTuning.RasenganDashSpeed.Value);
+                float dashDistance = this.target
                     ? Vector3.Distance(base.transform.position, this.TargetPoint())
                     : catchUpRange;
-                this.maxDashTime = flashDist / flashSpd + 0.15f;
+                this.maxDashTime = dashDistance / dashSpeed + 0.15f;
                 this.dashDir = this.target ? (this.TargetPoint() - base.transform.position).normalized : aim.direction.normalized;
                 this.lastPos = base.transform.position;
 
@@ -243,7 +243,7 @@ namespace NarutoMod.Survivors.Naruto.SkillStates
             Vector3 dir = this.phase == Phase.Follow && this.flightVel.sqrMagnitude > 0.01f ? this.flightVel.normalized : this.dashDir;
             float distance = ballRadius + 0.7f;
             if (!Physics.SphereCast(origin, Mathf.Max(0.15f, ballRadius * 0.5f), dir, out RaycastHit hit, distance,
-                    (int)LayerIndex.world.mask, QueryTriggerInteraction.Ignore))
+                    LayerIndex.world.mask, QueryTriggerInteraction.Ignore))
             {
                 return false;
             }
@@ -271,7 +271,7 @@ namespace NarutoMod.Survivors.Naruto.SkillStates
             else
             {
                 this.dashDir = aim.direction.normalized;
-                dest = Physics.Raycast(aim, out RaycastHit wallHit, range, (int)LayerIndex.world.mask, QueryTriggerInteraction.Ignore)
+                dest = Physics.Raycast(aim, out RaycastHit wallHit, range, LayerIndex.world.mask, QueryTriggerInteraction.Ignore)
                     ? wallHit.point - this.dashDir * (1f + this.BallRadius(this.size)) + wallHit.normal * 0.6f
                     : aim.GetPoint(range * 0.75f);
             }
@@ -279,7 +279,7 @@ namespace NarutoMod.Survivors.Naruto.SkillStates
             // Stop short of any wall on the way.
             Vector3 travel = dest - from;
             if (travel.magnitude > 0.1f && Physics.SphereCast(from, 0.4f, travel.normalized, out RaycastHit block, travel.magnitude,
-                    (int)LayerIndex.world.mask, QueryTriggerInteraction.Ignore))
+                    LayerIndex.world.mask, QueryTriggerInteraction.Ignore))
             {
                 dest = from + travel.normalized * Mathf.Max(0f, block.distance - 0.5f);
             }
@@ -315,15 +315,15 @@ namespace NarutoMod.Survivors.Naruto.SkillStates
 
         private Vector3 TargetPoint()
         {
-            CharacterBody target = this.target && this.target.healthComponent ? this.target.healthComponent.body : null;
-            return target ? target.corePosition : this.target.transform.position;
+            CharacterBody targetBody = this.target && this.target.healthComponent ? this.target.healthComponent.body : null;
+            return targetBody ? targetBody.corePosition : this.target.transform.position;
         }
 
         // Body radius of the target, added to the reach distance.
         private float TargetRadius()
         {
-            CharacterBody target = this.target && this.target.healthComponent ? this.target.healthComponent.body : null;
-            return target ? target.radius : 0f;
+            CharacterBody targetBody = this.target && this.target.healthComponent ? this.target.healthComponent.body : null;
+            return targetBody ? targetBody.radius : 0f;
         }
 
         public override void FixedUpdate()

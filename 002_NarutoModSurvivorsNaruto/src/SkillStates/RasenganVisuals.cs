@@ -123,16 +123,16 @@ namespace NarutoMod.Survivors.Naruto.SkillStates
             var ball = bundle ? bundle.LoadAsset<GameObject>("NarutoRasenganModel") : null;
             var windMat = bundle ? bundle.LoadAsset<Material>("matNarutoWind") : null;
             if (!ring || !ball) return;
-            var t = new GameObject("NarutoRasenganBlast");
-            t.SetActive(false);
-            var ec = t.AddComponent<EffectComponent>();
+            var root = new GameObject("NarutoRasenganBlast");
+            root.SetActive(false);
+            var ec = root.AddComponent<EffectComponent>();
             ec.applyScale = true;
             ec.soundName = "Play_commando_M2_grenade_explo";
-            var vfx = t.AddComponent<VFXAttributes>();
+            var vfx = root.AddComponent<VFXAttributes>();
             vfx.vfxPriority = VFXAttributes.VFXPriority.High;
             vfx.vfxIntensity = VFXAttributes.VFXIntensity.Medium;
-            t.AddComponent<RasenganWhirlFx>();
-            var chargeball = Object.Instantiate(ball, t.transform, false);
+            root.AddComponent<RasenganWhirlFx>();
+            var chargeball = Object.Instantiate(ball, root.transform, false);
             chargeball.name = "Ball";
             var ballSpin = chargeball.AddComponent<ChakraModelSpin>();
             ballSpin.glow = false;
@@ -140,7 +140,7 @@ namespace NarutoMod.Survivors.Naruto.SkillStates
             ballSpin.brightness = 0.8f;
             for (int i = 0; i < 4; i++)
             {
-                var r = Object.Instantiate(ring, t.transform, false);
+                var r = Object.Instantiate(ring, root.transform, false);
                 r.name = "Ring" + i;
                 var disc = r.transform.Find("Disc");
                 if (disc) Object.DestroyImmediate(disc.gameObject);
@@ -155,23 +155,23 @@ namespace NarutoMod.Survivors.Naruto.SkillStates
             // Wind sphere: a sphere mesh with the wind material and a WindSpinner.
             if (windMat)
             {
-                var sSphere = GameObject.CreatePrimitive(PrimitiveType.Sphere);
-                var sMesh = new GameObject("Sphere");
-                sMesh.transform.SetParent(t.transform, false);
-                sMesh.AddComponent<MeshFilter>().sharedMesh = sSphere.GetComponent<MeshFilter>().sharedMesh;
-                Object.Destroy(sSphere);
-                var wr = sMesh.AddComponent<MeshRenderer>();
+                var primitive = GameObject.CreatePrimitive(PrimitiveType.Sphere);
+                var sphere = new GameObject("Sphere");
+                sphere.transform.SetParent(root.transform, false);
+                sphere.AddComponent<MeshFilter>().sharedMesh = primitive.GetComponent<MeshFilter>().sharedMesh;
+                Object.Destroy(primitive);
+                var wr = sphere.AddComponent<MeshRenderer>();
                 wr.sharedMaterial = windMat;
                 wr.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
-                var ws = sMesh.AddComponent<WindSpinner>();
+                var ws = sphere.AddComponent<WindSpinner>();
                 ws.speed = 900f;
                 ws.intensity = 0.8f;
                 ws.fresnel = 1f;
                 ws.bands = 1f;
             }
-            whirlPrefab = PrefabAPI.InstantiateClone(t, "NarutoRasenganBlast", false);
+            whirlPrefab = PrefabAPI.InstantiateClone(root, "NarutoRasenganBlast", false);
             whirlPrefab.SetActive(true);
-            Object.Destroy(t);
+            Object.Destroy(root);
             NarutoMod.Modules.Content.CreateAndAddEffectDef(whirlPrefab);
         }
 
@@ -320,8 +320,8 @@ namespace NarutoMod.Survivors.Naruto.SkillStates
                 // Staggered ascent: each ring rises to its own height.
                 rings[i].localPosition = Vector3.up * (Mathf.Lerp(-0.15f, 0.9f, frac) * ease + 0.1f * f);
             }
-            if (sphere) sphere.localScale = Vector3.one * Mathf.Lerp(Duration, 2f, ease);
-            if (sphereSpin) sphereSpin.groupAlpha = fade * Duration;
+            if (sphere) sphere.localScale = Vector3.one * Mathf.Lerp(0.8f, 2f, ease);
+            if (sphereSpin) sphereSpin.groupAlpha = fade * 0.8f;
             foreach (var m in spins) if (m) m.alpha = fade;
             if (age >= Duration) Destroy(gameObject);
         }
@@ -491,7 +491,7 @@ namespace NarutoMod.Survivors.Naruto.SkillStates
                 if (!p || !p.controller || !p.controller.owner) continue;
                 var o = p.controller.owner;
                 if (o == owner || (NarutoMod.Survivors.Naruto.Clones.NarutoClones.IsClone(o) && NarutoMod.Survivors.Naruto.Clones.NarutoClones.OwnerBody(o)
-                    && ((Component)NarutoMod.Survivors.Naruto.Clones.NarutoClones.OwnerBody(o)).gameObject == owner)) p.Detonate();
+                    && NarutoMod.Survivors.Naruto.Clones.NarutoClones.OwnerBody(o).gameObject == owner)) p.Detonate();
             }
         }
 

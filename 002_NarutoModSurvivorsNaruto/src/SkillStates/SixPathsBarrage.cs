@@ -296,8 +296,8 @@ namespace NarutoMod.Survivors.Naruto.SkillStates
             Shoot(RasenshurikenVisuals.projectilePrefab, aim.origin);
             for (int i = 0; i < origins.Count; i++)
             {
-                // Clone i uses beast prefab i % 8, and the default prefab when that slot is null.
-                Shoot(FormFx.beastProjectiles[i % 8] ?? RasenshurikenVisuals.projectilePrefab, origins[i]);
+                // Clone i uses beast prefab i modulo their count, and the default prefab when that slot is null.
+                Shoot(FormFx.beastProjectiles[i % FormFx.beastProjectiles.Length] ?? RasenshurikenVisuals.projectilePrefab, origins[i]);
             }
         }
 

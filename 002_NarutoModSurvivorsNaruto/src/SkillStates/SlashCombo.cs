@@ -21,7 +21,7 @@ namespace NarutoMod.Survivors.Naruto.SkillStates
         private const int Finisher = 3;
 
         // swingIndex clamped to 0..3; the finisher is index 3
-        private int Step { get { return Mathf.Clamp(swingIndex, 0, 3); } }
+        private int Step { get { return Mathf.Clamp(swingIndex, 0, Finisher); } }
 
         /// <summary>
         /// Both tables are indexed by Step, so entry 0 is the first swing and entry 3 the finisher.
@@ -115,7 +115,7 @@ namespace NarutoMod.Survivors.Naruto.SkillStates
             hitboxGroupName = "SwordGroup";
             damageType = DamageTypeCombo.GenericPrimary;
 
-            bool finisher = Step == 3;
+            bool finisher = Step == Finisher;
             // Example: with a hit damage of 2 and a finisher multiplier of 1.5, swings 0 to 2 use
             // a coefficient of 2 and the finisher uses 3.
             damageCoefficient = NarutoTuning.M1HitDamage.Value * (finisher ? NarutoTuning.M1FinisherMult.Value : 1f);
@@ -169,8 +169,8 @@ namespace NarutoMod.Survivors.Naruto.SkillStates
         {
             var motor = go ? go.GetComponent<RoR2.CharacterMotor>() : null;
             if (motor && motor.isGrounded) return true;
-            var dio = go ? go.GetComponent<SurvivorFramework.Movement.SurfaceWalker>() : null;
-            return dio && dio.onWall;
+            var walker = go ? go.GetComponent<SurvivorFramework.Movement.SurfaceWalker>() : null;
+            return walker && walker.onWall;
         }
 
         void StartLunge()

@@ -215,18 +215,18 @@ namespace NarutoMod.Survivors.Naruto.SkillStates
             // clamped to -25. Times 0.6 that is -15°, from which the configured tilt is
             // subtracted.
             rot = Quaternion.LookRotation(fwd) * Quaternion.Euler(upTilt * 0.6f - NarutoTuning.TbbHeadTilt.Value, 0f, 0f);
-            Vector3 mouth = characterBody ? characterBody.footPosition : transform.position;
+            Vector3 feet = characterBody ? characterBody.footPosition : transform.position;
             // Anchored at the feet. With HeadSize 4, the head sits 2.48 up and 0.48 back along its
             // own forward axis.
-            pos = mouth + Vector3.up * (HeadSize * 0.62f) - rot * Vector3.forward * (HeadSize * 0.12f);
+            pos = feet + Vector3.up * (HeadSize * 0.62f) - rot * Vector3.forward * (HeadSize * 0.12f);
         }
 
         /// <summary>
-        /// ReleaseDelay (0.3) serves as the smallest share of the configured diameter: frac 0 gives
+        /// 0.3 is the smallest share of the configured diameter: frac 0 gives
         /// 30% and frac 1 gives 100%. With TbbDiameter 3 and frac 0.5 the result is 3 × 0.65 =
         /// 1.95.
         /// </summary>
-        private float Diameter(float frac) => NarutoTuning.TbbDiameter.Value * Mathf.Lerp(ReleaseDelay, 1f, frac);
+        private float Diameter(float frac) => NarutoTuning.TbbDiameter.Value * Mathf.Lerp(0.3f, 1f, frac);
 
         public override void Update()
         {
@@ -262,7 +262,7 @@ namespace NarutoMod.Survivors.Naruto.SkillStates
 
             // The ball starts between the palms and is pushed forward, level,
             // past the head's mouth, moving out further as it grows.
-            Vector3 mid = (palmR && palmL) ? (palmR.position + palmL.position) * 0.5f : (characterBody ? characterBody.corePosition + Vector3.up * ReleaseDelay : transform.position);
+            Vector3 mid = (palmR && palmL) ? (palmR.position + palmL.position) * 0.5f : (characterBody ? characterBody.corePosition + Vector3.up * 0.3f : transform.position);
             Vector3 throwDir = fwd;
             throwDir.y = 0f;
             throwDir.Normalize();
@@ -272,10 +272,10 @@ namespace NarutoMod.Survivors.Naruto.SkillStates
             float min = 0.12f + dia * 0.5f;
             // The ball always clears the palms by its radius plus 0.12. Otherwise it sits past
             // that mouth point by its radius plus 0.3.
-            float toss = Mathf.Max(min, sep + dia * 0.5f + ReleaseDelay);
+            float toss = Mathf.Max(min, sep + dia * 0.5f + 0.3f);
             ball.transform.position = mid + throwDir * (toss + HeadSize * 0.14f * throwFrac);
-            // The argument drops from 1.3 to ReleaseDelay once the charge is full.
-            FormFx.LeakFx.SetOn(ball, Frac >= 1f ? ReleaseDelay : 1.3f);
+            // The argument drops from 1.3 to 0.3 once the charge is full.
+            FormFx.LeakFx.SetOn(ball, Frac >= 1f ? 0.3f : 1.3f);
         }
 
         public override void FixedUpdate()
@@ -287,7 +287,7 @@ namespace NarutoMod.Survivors.Naruto.SkillStates
                 hover.Release();
             }
             // Renewed every tick for as long as the state runs.
-            NarutoChakraAura.Of(gameObject)?.Suppress(ReleaseDelay);
+            NarutoChakraAura.Of(gameObject)?.Suppress(0.3f);
 
             // Re-asserted every tick for the whole hold.
             MuteOwnEffects();
@@ -464,7 +464,7 @@ namespace NarutoMod.Survivors.Naruto.SkillStates
     }
 
     /// <summary>
-    /// P1 Kurama: hold to charge the avatar transformation. At full charge the
+    /// Kurama: hold to charge the avatar transformation. At full charge the
     /// caster grows into the avatar if there is room; releasing the key early
     /// ends the cast without growing. The cast cannot be interrupted.
     /// </summary>

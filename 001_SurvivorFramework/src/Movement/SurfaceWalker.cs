@@ -114,8 +114,8 @@ namespace SurvivorFramework.Movement
             motor = GetComponent<CharacterMotor>();
             inputBank = GetComponent<InputBankTest>();
             modelLocator = GetComponent<ModelLocator>();
-            if (worldMask == 0) worldMask = (int)LayerIndex.world.mask;
-            if (waterMask == 0) waterMask = (int)LayerIndex.water.mask;
+            if (worldMask == 0) worldMask = LayerIndex.world.mask;
+            if (waterMask == 0) waterMask = LayerIndex.water.mask;
         }
 
         bool HasAuthority => body && body.hasEffectiveAuthority;
@@ -202,7 +202,7 @@ namespace SurvivorFramework.Movement
         {
             if (!HasAuthority || mode != Mode.Wall) return false;
             var n = surfaceNormal;
-            Detach(n * body.jumpPower * 0.9f + Vector3.up * body.jumpPower * (n.y < -0.5f ? 0f : FloorNormalY));
+            Detach(n * body.jumpPower * 0.9f + Vector3.up * body.jumpPower * (n.y < -0.5f ? 0f : 0.7f));
             return true;
         }
 
@@ -287,13 +287,12 @@ namespace SurvivorFramework.Movement
             Vector3 right = Vector3.Cross(Vector3.up, horizAim).normalized;
             Vector3 camUp = Vector3.Cross(aim, right).normalized;
 
-            float left = Vector3.Dot(input, right);
+            float rightIn = Vector3.Dot(input, right);
             float fwdIn = Vector3.Dot(input, horizAim);
-            Vector3 along = aim;
 
             // Blend towards the projected camera-up when the aim points almost straight into
             // the surface.
-            Vector3 alongOnSurface = Vector3.ProjectOnPlane(along, n);
+            Vector3 alongOnSurface = Vector3.ProjectOnPlane(aim, n);
             Vector3 upSurf = Vector3.ProjectOnPlane(camUp, n);
             float g = Mathf.Clamp01(alongOnSurface.magnitude / 0.3f);
             Vector3 axis = (alongOnSurface.sqrMagnitude > 1e-6f ? alongOnSurface.normalized * g : Vector3.zero)
@@ -306,7 +305,7 @@ namespace SurvivorFramework.Movement
             if (vaxis.sqrMagnitude < 0.0001f) vaxis = Vector3.Cross(n, axis);
             vaxis.Normalize();
 
-            Vector3 d = axis * fwdIn + vaxis * left;
+            Vector3 d = axis * fwdIn + vaxis * rightIn;
             if (d.sqrMagnitude <= 0.000001f) return Vector3.zero;
             return d.normalized * strength;
         }
@@ -388,7 +387,7 @@ namespace SurvivorFramework.Movement
         /// <summary>Horizontal move input from the input bank.</summary>
         Vector3 MoveInput()
         {
-            Vector3 i = inputBank ? (Vector3)inputBank.moveVector : Vector3.zero;
+            Vector3 i = inputBank ? inputBank.moveVector : Vector3.zero;
             i.y = 0f;
             return i;
         }
@@ -436,9 +435,9 @@ namespace SurvivorFramework.Movement
             if (Mathf.Abs(hit.normal.y) > maxWallNormalY || Vector3.Dot(i, -hit.normal) < 0.75f) return false;
 
             // The wall must also continue above the character, not be a low step.
-            if (!Physics.Raycast(Center + Vector3.up * 1.1f, -hit.normal, out var under,
+            if (!Physics.Raycast(Center + Vector3.up * 1.1f, -hit.normal, out var above,
                     reach + CapsuleRadius * 1.5f, worldMask, QueryTriggerInteraction.Ignore)
-                || Mathf.Abs(under.normal.y) > maxWallNormalY) return false;
+                || Mathf.Abs(above.normal.y) > maxWallNormalY) return false;
 
             normal = hit.normal;
             return true;
@@ -705,9 +704,8 @@ namespace SurvivorFramework.Movement
         void Broadcast()
         {
             if (!body) return;
-            NetworkInstanceId id = body.netId;
             if (NetworkingAvailable())
-                new SurfaceStateMessage(id, mode, surfaceNormal).Send(NetworkDestination.Clients);
+                new SurfaceStateMessage(body.netId, mode, surfaceNormal).Send(NetworkDestination.Clients);
         }
 
         static bool NetworkingAvailable() => NetworkServer.active || NetworkClient.active;

@@ -310,13 +310,12 @@ public class RadialMenu
         GUI.DrawTexture(new Rect(c.x - panelW * 0.5f, top, panelW, 2f), texPixel);
         GUI.color = Color.white;
         string title = hover >= 0 ? items[hover].label : idleTitle;
-        string body = hover >= 0 ? items[hover].detail : idleDetail;
         Shadowed(new Rect(c.x - panelW * 0.5f, top + H * 0.006f, panelW, H * 0.03f),
                  "<color=#" + ColorUtility.ToHtmlStringRGB(tint) + ">" + title + "</color>", sName);
-        if (!string.IsNullOrEmpty(body))
+        if (!string.IsNullOrEmpty(detail))
         {
             GUI.color = new Color(1, 1, 1, 0.82f);
-            Shadowed(new Rect(c.x - panelW * 0.47f, top + H * 0.034f, panelW * 0.94f, boxH - H * 0.036f), body, sSmall);
+            Shadowed(new Rect(c.x - panelW * 0.47f, top + H * 0.034f, panelW * 0.94f, boxH - H * 0.036f), detail, sSmall);
         }
         GUI.color = Color.white;
     }

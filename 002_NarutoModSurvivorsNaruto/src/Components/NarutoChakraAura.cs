@@ -49,8 +49,8 @@ namespace NarutoMod.Survivors.Naruto.Components {
 
     GameObject root;
     ParticleSystem flames, aura, glow, streaks, ground, motes;
-    ParticleSystem baseFlames2;
-    float baseFlames, baseBase, baseAura, baseGlow, baseStreaks, baseGround, baseMotes;
+    ParticleSystem footFlames;
+    float baseFlames, baseFootFlames, baseAura, baseGlow, baseStreaks, baseGround, baseMotes;
     Light lamp;
     float level;
     bool lastSent;
@@ -136,23 +136,22 @@ namespace NarutoMod.Survivors.Naruto.Components {
       SetOpacity(opacity);
       Align();
 
-      bool sleeping = hidden;
-      if (sleeping && root.activeSelf)
+      if (hidden && root.activeSelf)
         foreach (var ps in root.GetComponentsInChildren<ParticleSystem>()) ps.Clear();
 
       float f = isClone ? 0.6f : 1f;
       float flicker = 0.85f + 0.15f * Mathf.Sin(Time.time * 7f) + 0.1f * (Mathf.PerlinNoise(Time.time * 6f, 0.3f) - 0.5f);
       Drag();
-      bool six = palette == 5;
+      bool six = palette == SixPathsForm;
       Rate(flames, baseFlames * level * f);
-      Rate(baseFlames2, baseBase * level * f);
+      Rate(footFlames, baseFootFlames * level * f);
       Rate(aura, baseAura * level);
       Rate(glow, baseGlow * level * (six ? 1.5f : 1f));
       Rate(streaks, baseStreaks * level * f * (six ? 1.7f : 1f));
       Rate(motes, six ? baseMotes * level * f : 0f);
       Rate(ground, baseGround * level);
       if (lamp) {
-        lamp.intensity = 2.2f * level * flicker * opacity * (palette == 5 ? 1.4f : 1f);
+        lamp.intensity = 2.2f * level * flicker * opacity * (palette == SixPathsForm ? 1.4f : 1f);
         lamp.enabled = level > 0.01f;
       }
     }
@@ -175,7 +174,7 @@ namespace NarutoMod.Survivors.Naruto.Components {
       if (!root) return;
       palette = p;
       Color l = PLight[p], m = PMid[p], d = PDeep[p];
-      void Start(ParticleSystem ps, Color a, Color b) {
+      void StartColor(ParticleSystem ps, Color a, Color b) {
         if (!ps) return;
         var mm = ps.main; mm.startColor = new ParticleSystem.MinMaxGradient(a, b);
       }
@@ -184,13 +183,13 @@ namespace NarutoMod.Survivors.Naruto.Components {
         var col = ps.colorOverLifetime;
         col.color = Fade(Color.white, end, peak, inAt, outFrom);
       }
-      Start(flames, l, m); Life(flames, d, 0.38f, 0.12f, 0.55f);
-      Start(baseFlames2, l, m); Life(baseFlames2, d, 0.34f, 0.12f, 0.5f);
-      Start(aura, l, Color.Lerp(l, m, 0.5f));
-      Start(glow, m, m);
-      Start(streaks, Color.Lerp(l, Color.white, 0.4f), l); Life(streaks, d, 0.9f, 0.15f, 0.55f);
-      Start(ground, Color.Lerp(m, l, 0.3f), Color.Lerp(m, l, 0.3f));
-      Start(motes, l, Color.white);
+      StartColor(flames, l, m); Life(flames, d, 0.38f, 0.12f, 0.55f);
+      StartColor(footFlames, l, m); Life(footFlames, d, 0.34f, 0.12f, 0.5f);
+      StartColor(aura, l, Color.Lerp(l, m, 0.5f));
+      StartColor(glow, m, m);
+      StartColor(streaks, Color.Lerp(l, Color.white, 0.4f), l); Life(streaks, d, 0.9f, 0.15f, 0.55f);
+      StartColor(ground, Color.Lerp(m, l, 0.3f), Color.Lerp(m, l, 0.3f));
+      StartColor(motes, l, Color.white);
       if (lamp) lamp.color = PLamp[p];
       shownOpacity = -1f;
     }
@@ -361,22 +360,22 @@ namespace NarutoMod.Survivors.Naruto.Components {
       }
       baseFlames = 130f;
 
-      baseFlames2 = NewPS("BaseFlames", flameMat, Vector3.zero, ParticleSystemSimulationSpace.Local, 160);
+      footFlames = NewPS("BaseFlames", flameMat, Vector3.zero, ParticleSystemSimulationSpace.Local, 160);
       {
-        var main = baseFlames2.main;
+        var main = footFlames.main;
         main.startLifetime = new ParticleSystem.MinMaxCurve(0.25f, 0.50f);
         main.startSize3D = true;
         main.startSizeX = new ParticleSystem.MinMaxCurve(0.60f * s, 1.00f * s);
         main.startSizeY = new ParticleSystem.MinMaxCurve(0.55f * s, 0.95f * s);
         main.startSizeZ = 1f;
         main.startRotation = new ParticleSystem.MinMaxCurve(-0.25f, 0.25f);
-        var sh = baseFlames2.shape;
+        var sh = footFlames.shape;
         sh.enabled = true;
         sh.shapeType = ParticleSystemShapeType.Circle;
         sh.radius = 0.6f * s;
         sh.radiusThickness = 0.45f;
         sh.rotation = new Vector3(-90f, 0f, 0f);
-        var vel = baseFlames2.velocityOverLifetime;
+        var vel = footFlames.velocityOverLifetime;
         vel.enabled = true;
         vel.space = ParticleSystemSimulationSpace.Local;
         vel.x = new ParticleSystem.MinMaxCurve(0f, 0f);
@@ -384,7 +383,7 @@ namespace NarutoMod.Survivors.Naruto.Components {
         vel.y = new ParticleSystem.MinMaxCurve(0.9f * s, 1.7f * s);
         vel.radial = new ParticleSystem.MinMaxCurve(-0.35f * s, -0.15f * s);
         vel.orbitalY = new ParticleSystem.MinMaxCurve(0.4f, 1f);
-        var noise = baseFlames2.noise;
+        var noise = footFlames.noise;
         noise.enabled = true;
         noise.separateAxes = true;
         noise.strengthX = 0.18f * s;
@@ -394,20 +393,20 @@ namespace NarutoMod.Survivors.Naruto.Components {
         noise.scrollSpeed = 3f;
         noise.octaveCount = 2;
         noise.damping = true;
-        var ro = baseFlames2.rotationOverLifetime;
+        var ro = footFlames.rotationOverLifetime;
         ro.enabled = true;
         ro.z = new ParticleSystem.MinMaxCurve(-1.2f, 1.2f);
-        var col = baseFlames2.colorOverLifetime;
+        var col = footFlames.colorOverLifetime;
         col.enabled = true;
         col.color = Fade(Color.white, Deep, 0.34f, 0.12f, 0.5f);
-        var siz = baseFlames2.sizeOverLifetime;
+        var siz = footFlames.sizeOverLifetime;
         siz.enabled = true;
         siz.size = new ParticleSystem.MinMaxCurve(1f, new AnimationCurve(
           new Keyframe(0f, 0.5f), new Keyframe(0.2f, 1f), new Keyframe(0.6f, 0.9f), new Keyframe(1f, 0.4f)));
-        Flicker(baseFlames2, 3);
-        baseFlames2.GetComponent<ParticleSystemRenderer>().renderMode = ParticleSystemRenderMode.VerticalBillboard;
+        Flicker(footFlames, 3);
+        footFlames.GetComponent<ParticleSystemRenderer>().renderMode = ParticleSystemRenderMode.VerticalBillboard;
       }
-      baseBase = 55f;
+      baseFootFlames = 55f;
 
       if (bodyMat) {
       aura = NewPS("Aura", bodyMat, new Vector3(0f, H * 0.56f, 0f), ParticleSystemSimulationSpace.Local, 24);
@@ -545,7 +544,7 @@ namespace NarutoMod.Survivors.Naruto.Components {
       }
       baseMotes = 14f;
 
-      foreach (var ps in new[] { flames, baseFlames2, aura, glow, streaks, ground, motes }) if (ps) ps.Play();
+      foreach (var ps in new[] { flames, footFlames, aura, glow, streaks, ground, motes }) if (ps) ps.Play();
 
       if (!isClone) {
         var lo = new GameObject("Light");

@@ -32,7 +32,7 @@ public class NarutoChakraController : MonoBehaviour
         chakra.barColor = ChakraBlue;
         var clonesCtl = GetComponent<NarutoCloneController>();
         chakra.glowProvider =
-            () => isCharging || (bool)clonesCtl && clonesCtl.chargeCount > 0;
+            () => isCharging || clonesCtl && clonesCtl.chargeCount > 0;
         chakra.maxProvider =
             () => NarutoTuning.ChakraPoolBase.Value
                 + NarutoTuning.ChakraPoolPerMastery.Value * (Mathf.Max(1, mastery.totalMastery) - 1);

@@ -119,7 +119,7 @@ namespace NarutoMod.Survivors.Naruto.Components
         int Form => forms ? forms.ActiveForm : 0;
         int Slot { get {
             var k = NarutoKuramaAvatar.Of(gameObject);
-            return k && k.Active ? (k.Version == 5 ? 7 : 6) : Form;
+            return k && k.Active ? (k.Version == 5 ? AvatarYinYang : AvatarTbb) : Form;
         } }
         string Status() {
             if (!body || !body.hasEffectiveAuthority) return null;
@@ -165,7 +165,7 @@ namespace NarutoMod.Survivors.Naruto.Components
                 if (ctl.skillLock > 0 || ctl.isCharging) return;
             }
             // Only fire from the weapon machine's main state.
-            if ((object)weapon.state == null || weapon.state.GetType() != weapon.mainStateType.stateType) return;
+            if (weapon.state == null || weapon.state.GetType() != weapon.mainStateType.stateType) return;
             if (ctl && ctl.chakra && !ctl.chakra.TrySpend(Cost(form))) {
                 // Say why instead of swallowing the press silently.
                 denyFlash = 0.6f;
@@ -174,8 +174,8 @@ namespace NarutoMod.Survivors.Naruto.Components
             }
             var state = Make(form);
             if (state == null) return;
-            var wd = GetComponent<NarutoDisguise>();
-            if (wd) wd.BreakForAttack();
+            var disguise = GetComponent<NarutoDisguise>();
+            if (disguise) disguise.BreakForAttack();
             weapon.SetNextState(state);
             active = true;
             activeForm = form;

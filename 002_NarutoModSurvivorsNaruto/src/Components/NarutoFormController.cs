@@ -76,40 +76,40 @@ namespace NarutoMod.Survivors.Naruto.Components
         /// <summary>Effective drain after mastery reduction, at the current level.</summary>
         public float CurrentDrain()
         {
-            int a = Active;
-            if (a <= 0) return 0;
+            int activeForm = Active;
+            if (activeForm <= 0) return 0;
             // Clamped to at least 2 so the divisor lvl - 1 is never zero.
             float lvl = Mathf.Max(2, NarutoTuning.MasteryDrainZeroAtLevel.Value);
             // Linear falloff from full drain at level 1 to none at the configured level: with lvl
             // 5, level 3 gives 1 - 2/4 = 0.5, and levels past lvl go negative and are floored to 0
             // below.
-            float scale = 1f - (mastery.GetLevel(a) - 1) / (lvl - 1f);
-            // The tuning list holds only the non-base forms, so form a is at index a - 1.
-            return NarutoTuning.Forms[a - 1].baseDrain * Mathf.Max(0f, scale);
+            float scale = 1f - (mastery.GetLevel(activeForm) - 1) / (lvl - 1f);
+            // The tuning list holds only the non-base forms, so activeForm is at index activeForm - 1.
+            return NarutoTuning.Forms[activeForm - 1].baseDrain * Mathf.Max(0f, scale);
         }
 
         void FixedUpdate()
         {
             if (!Owner) return;
             CheckUnlocks();
-            int a = Active;
+            int activeForm = Active;
             // Kurama avatar: it counts as its own form for mastery
             var av = NarutoKuramaAvatar.Of(gameObject);
             bool inAvatar = av && av.Active;
             // While the avatar is up but a non-avatar form is active, the preferred version is
             // re-requested at most every 0.5 s until the FormController reports 4 or 5.
-            if (inAvatar && a != 4 && a != 5 && forms.ActiveForm == a && Time.time >= nextVersionAsk)
+            if (inAvatar && activeForm != 4 && activeForm != 5 && forms.ActiveForm == activeForm && Time.time >= nextVersionAsk)
             { nextVersionAsk = Time.time + 0.5f; forms.Request(av.PreferredVersion); }
             // Inside the avatar, mastery XP goes to the avatar's own form number instead of the
             // active form.
-            int masteryForm = inAvatar ? av.MasteryForm : a;
-            if (a > 0 && a != lastForm) lastForm = a;
+            int masteryForm = inAvatar ? av.MasteryForm : activeForm;
+            if (activeForm > 0 && activeForm != lastForm) lastForm = activeForm;
             if (masteryForm != seenForm) { seenForm = masteryForm; mastery.SetActiveForm(masteryForm); }
             // Regen is paused only while transformed, and only when the tuning flag disallows
             // regen in forms.
-            chakra.regenPaused = a > 0 && !NarutoTuning.FormChakraRegenInForms.Value;
+            chakra.regenPaused = activeForm > 0 && !NarutoTuning.FormChakraRegenInForms.Value;
             // Drain while in a form (not in the Kurama avatar); running out of chakra ends the form.
-            if (a > 0 && !inAvatar)
+            if (activeForm > 0 && !inAvatar)
             {
                 // Drain is added to the pool's rate for this tick; current is not reduced here.
                 chakra.pendingRateThisTick -= CurrentDrain();

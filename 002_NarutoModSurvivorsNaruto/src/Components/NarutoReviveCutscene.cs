@@ -110,9 +110,9 @@ namespace NarutoMod.Survivors.Naruto.Components
             var pool = obj.GetComponent<ResourcePool>();
             if (pool)
                 pool.Add(pool.max);
-            var weapon = EntityStateMachine.FindByCustomName(obj, "Body");
-            if (weapon)
-                weapon.SetNextState(new NarutoReviveRise());
+            var bodyMachine = EntityStateMachine.FindByCustomName(obj, "Body");
+            if (bodyMachine)
+                bodyMachine.SetNextState(new NarutoReviveRise());
             Chat.AddMessage("<color=#ff4422>The Nine-Tails' chakra won't let you die.</color>");
         }
     }

@@ -65,10 +65,10 @@ namespace NarutoMod.Survivors.Naruto
                               || mat.name.StartsWith("Default-") || renderer.gameObject.name == "Shockwave";
                 // The effect's root object is never disabled, even when its own renderer matches.
                 if (broken && renderer.gameObject != bombExplosionEffect) {
-                    ParticleSystem psRenderer = renderer.GetComponent<ParticleSystem>();
+                    ParticleSystem particles = renderer.GetComponent<ParticleSystem>();
                     // Emission is switched off as well, so the particle system stops emitting
                     // particles that the hidden renderer would have drawn.
-                    if (psRenderer) { var em = psRenderer.emission; em.enabled = false; }
+                    if (particles) { var em = particles.emission; em.enabled = false; }
                     renderer.enabled = false;
                 }
             }

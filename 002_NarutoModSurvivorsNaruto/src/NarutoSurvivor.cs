@@ -102,18 +102,18 @@ namespace NarutoMod.Survivors.Naruto
                 bool isBase = part.StartsWith("Body_");
                 string matName = isBase ? "matNarutoBody" : "matNaruto" + part;
                 if (!assetBundle.LoadAsset<Material>(matName)) continue;
-                Material rendererInfo = Materials.LoadMaterial(assetBundle, matName);
+                Material material = Materials.LoadMaterial(assetBundle, matName);
                 if (!isBase)
                 {
                     // wearables render in cutout, drawn on both sides
-                    rendererInfo.EnableKeyword("CUTOUT");
-                    if (rendererInfo.HasProperty("_EnableCutout")) rendererInfo.SetFloat("_EnableCutout", 1);
-                    if (rendererInfo.HasProperty("_Cull")) rendererInfo.SetInt("_Cull", (int)0);
+                    material.EnableKeyword("CUTOUT");
+                    if (material.HasProperty("_EnableCutout")) material.SetFloat("_EnableCutout", 1);
+                    if (material.HasProperty("_Cull")) material.SetInt("_Cull", 0);
                 }
                 rendererInfos.Add(new CustomRendererInfo
                 {
                     childName = "meshNaruto" + part,
-                    material = rendererInfo
+                    material = material
                 });
             }
             return rendererInfos.ToArray();
@@ -193,7 +193,7 @@ namespace NarutoMod.Survivors.Naruto
                 throwKunaiDef.baseMaxStock = NarutoTuning.ThrowCharges.Value;
             }
             // the Kurama avatar's skills (the claw has no cooldown)
-            SkillDef roarDef = Components.NarutoKuramaAvatar.slamDef, avatarDashDef = Components.NarutoKuramaAvatar.dashDef;
+            SkillDef roarDef = Components.NarutoKuramaAvatar.roarDef, avatarDashDef = Components.NarutoKuramaAvatar.dashDef;
             SkillDef avatarShurikenDef = Components.NarutoKuramaAvatar.rasenshurikenDef, bombDef = Components.NarutoKuramaAvatar.bombDef;
             if (roarDef) roarDef.baseRechargeInterval = NarutoTuning.AvatarRoarCooldown.Value;
             if (avatarDashDef) avatarDashDef.baseRechargeInterval = NarutoTuning.AvatarDashCooldown.Value;
@@ -269,7 +269,7 @@ namespace NarutoMod.Survivors.Naruto
             bodyPrefab.AddComponent<SurvivorFramework.Mastery.MasteryTracker>();
             bodyPrefab.AddComponent<Components.NarutoChakraController>();
             bodyPrefab.AddComponent<SurvivorFramework.Forms.FormController>();
-            var formCtrl = bodyPrefab.AddComponent<NarutoMod.Survivors.Naruto.Components.NarutoFormController>();
+            bodyPrefab.AddComponent<NarutoMod.Survivors.Naruto.Components.NarutoFormController>();
             bodyPrefab.AddComponent<Components.NarutoFormVisuals>();
             bodyPrefab.AddComponent<Components.NarutoCloneController>();
             bodyPrefab.AddComponent<Components.NarutoFlightTilt>();
@@ -329,7 +329,7 @@ namespace NarutoMod.Survivors.Naruto
         AddPassiveSkill();
         AddPrimarySkills();
         AddSecondarySkills();
-        AddUtiitySkills();
+        AddUtilitySkills();
         AddSpecialSkills();
             AddFormSkill();
             AddCloneSkill();
@@ -359,7 +359,7 @@ namespace NarutoMod.Survivors.Naruto
                 cancelSprintingOnActivation = false
             });
             Components.NarutoKuramaAvatar.clawDef = Avatar("Claw", typeof(KuramaClaw), 0f, false);
-            Components.NarutoKuramaAvatar.slamDef = Avatar("Roar", typeof(KuramaRoar), NarutoTuning.AvatarRoarCooldown.Value, true);
+            Components.NarutoKuramaAvatar.roarDef = Avatar("Roar", typeof(KuramaRoar), NarutoTuning.AvatarRoarCooldown.Value, true);
             Components.NarutoKuramaAvatar.dashDef = Avatar("Dash", typeof(KuramaChakraDash), NarutoTuning.AvatarDashCooldown.Value, true);
             Components.NarutoKuramaAvatar.rasenshurikenDef = Avatar("Rasenshuriken", typeof(KuramaRasenshuriken), NarutoTuning.RasenshurikenCooldown.Value, true);
             Components.NarutoKuramaAvatar.bombDef = Avatar("Bomb", typeof(KuramaBeastBomb), NarutoTuning.AvatarBombCooldown.Value, true);
@@ -368,18 +368,18 @@ namespace NarutoMod.Survivors.Naruto
         // the form ability: one SkillDef per form, the slot starts on the first
         private void AddFormSkill()
         {
-            GenericSkill ghSlot = Skills.CreateGenericSkillWithSkillFamily(bodyPrefab, "FormTechnique", true);
+            GenericSkill formSlot = Skills.CreateGenericSkillWithSkillFamily(bodyPrefab, "FormTechnique", true);
 
             SkillDef[] defs = new SkillDef[6];
-            string[] xs = new string[] { "NONE", "NT", "SAGE", "TBB", "TBB2", "SP" };
+            string[] formKeys = new string[] { "NONE", "NT", "SAGE", "TBB", "TBB2", "SP" };
             string[] formIcons = new string[] { "texNarutoPassiveIcon", "texNarutoFormNTIcon", "texNarutoFormSageIcon", "texNarutoFormTBBIcon", "texNarutoFormTBB2Icon", "texNarutoFormSPIcon" };
             for (int i = 0; i < 6; i++)
             {
                 defs[i] = Skills.CreateSkillDef(new SkillDefInfo
                 {
-                    skillName = "NarutoFormTechnique" + xs[i],
-                    skillNameToken = NARUTO_PREFIX + "FORMTECH_" + xs[i] + "_NAME",
-                    skillDescriptionToken = NARUTO_PREFIX + "FORMTECH_" + xs[i] + "_DESCRIPTION",
+                    skillName = "NarutoFormTechnique" + formKeys[i],
+                    skillNameToken = NARUTO_PREFIX + "FORMTECH_" + formKeys[i] + "_NAME",
+                    skillDescriptionToken = NARUTO_PREFIX + "FORMTECH_" + formKeys[i] + "_DESCRIPTION",
                     skillIcon = Icon(formIcons[i], "texNarutoPassiveIcon"),
                     activationStateMachineName = "Weapon",
                     baseRechargeInterval = i == 0 ? 0f : Components.NarutoFormAbility.Cooldown(i),
@@ -397,7 +397,7 @@ namespace NarutoMod.Survivors.Naruto
                 if (i == 0) defs[i].hideCooldown = true;
             }
 
-            Skills.AddSkillsToFamily(ghSlot.skillFamily, new SkillDef[] { defs[0] });
+            Skills.AddSkillsToFamily(formSlot.skillFamily, new SkillDef[] { defs[0] });
             Components.NarutoFormAbility.SkillDefs = defs;
         }
 
@@ -486,7 +486,7 @@ namespace NarutoMod.Survivors.Naruto
             Skills.AddSecondarySkills(bodyPrefab, new SkillDef[] { rasenganDef });
         }
 
-        private void AddUtiitySkills()
+        private void AddUtilitySkills()
         {
             Skills.CreateGenericSkillWithSkillFamily(bodyPrefab, SkillSlot.Utility);
             SkillDef substitutionDef = Skills.CreateSkillDef(new SkillDefInfo

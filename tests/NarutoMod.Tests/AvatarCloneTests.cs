@@ -72,7 +72,7 @@ namespace NarutoMod.Tests
             Assert.Equal(4, body.GetComponent<FormController>().ActiveForm);
             Assert.True(body.damage > damage0 * 2f && body.moveSpeed > speed0 * 2f);
             Assert.Same(NarutoKuramaAvatar.clawDef, body.skillLocator.primary.skillDef);
-            Assert.Same(NarutoKuramaAvatar.slamDef, body.skillLocator.secondary.skillDef);
+            Assert.Same(NarutoKuramaAvatar.roarDef, body.skillLocator.secondary.skillDef);
             Assert.Same(NarutoKuramaAvatar.dashDef, body.skillLocator.utility.skillDef);
             Assert.Same(NarutoKuramaAvatar.bombDef, body.skillLocator.special.skillDef);
             float before = pool.current;

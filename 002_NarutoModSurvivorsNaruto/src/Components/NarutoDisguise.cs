@@ -232,7 +232,7 @@ namespace NarutoMod.Survivors.Naruto.Components
                 return;
 
             bool wantsCloak = k == Kind.Pickup || (k == Kind.Body && !IsSurvivorBody((BodyIndex)idx));
-            bool externalCloak = body.HasBuff(RoR2Content.Buffs.Cloak);
+            bool hasCloak = body.HasBuff(RoR2Content.Buffs.Cloak);
             if (wantsCloak && !dis.serverCloak)
             {
                 body.AddBuff(RoR2Content.Buffs.Cloak);
@@ -240,7 +240,7 @@ namespace NarutoMod.Survivors.Naruto.Components
             }
             else if (!wantsCloak && dis.serverCloak)
             {
-                if (externalCloak) body.RemoveBuff(RoR2Content.Buffs.Cloak);
+                if (hasCloak) body.RemoveBuff(RoR2Content.Buffs.Cloak);
                 dis.serverCloak = false;
             }
             if (k == Kind.None && ambush && dis.Disguised)
@@ -300,8 +300,8 @@ namespace NarutoMod.Survivors.Naruto.Components
             // smoke reveal - doc: "a 0.5 second time delay to reveal himself with a smoke effect"
             if (smoke && (wasDisguised || Disguised) && body)
             {
-                var pod = Clones.NarutoClones.Smoke();
-                if (pod) EffectManager.SpawnEffect(pod, new EffectData { origin = body.corePosition, scale = 2.2f }, false);
+                var smokeEffect = Clones.NarutoClones.Smoke();
+                if (smokeEffect) EffectManager.SpawnEffect(smokeEffect, new EffectData { origin = body.corePosition, scale = 2.2f }, false);
                 Util.PlaySound("Play_bandit2_shift_exit", gameObject);
             }
         }

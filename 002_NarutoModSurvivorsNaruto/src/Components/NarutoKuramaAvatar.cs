@@ -167,7 +167,7 @@ namespace NarutoMod.Survivors.Naruto.Components
         bool hurtSaved;
 
         public static SkillDef clawDef;
-        public static SkillDef slamDef;
+        public static SkillDef roarDef;
         public static SkillDef dashDef;
         public static SkillDef rasenshurikenDef;
         public static SkillDef bombDef;
@@ -974,7 +974,7 @@ namespace NarutoMod.Survivors.Naruto.Components
             if (on == overridden) return;
             overridden = on;
             Apply(loc.primary, clawDef);
-            Apply(loc.secondary, slamDef);
+            Apply(loc.secondary, roarDef);
             Apply(loc.utility, dashDef);
             if (on) specialDef = versionSpecial;
             Apply(loc.special, specialDef);

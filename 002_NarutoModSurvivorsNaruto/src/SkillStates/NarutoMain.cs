@@ -325,7 +325,7 @@ namespace NarutoMod.Survivors.Naruto.SkillStates
         {
             if (!NarutoTuning.FlightEnabled.Value || !base.characterBody || !base.characterBody.isPlayerControlled) return false;
             SurvivorFramework.Forms.FormController fc = GetComponent<SurvivorFramework.Forms.FormController>();
-            return fc && fc.ActiveForm == 5 && base.healthComponent && base.healthComponent.alive;
+            return fc && fc.ActiveForm == Components.NarutoFormVisuals.SixPaths && base.healthComponent && base.healthComponent.alive;
         }
 
         private void SetFlight(bool on)
@@ -389,8 +389,8 @@ namespace NarutoMod.Survivors.Naruto.SkillStates
         private void FlightMovement()
         {
             Vector3 input = base.inputBank.moveVector;
-            Vector3 aimXZ = base.GetAimRay().direction;
-            Vector3 flatAim = new Vector3(aimXZ.x, 0f, aimXZ.z);
+            Vector3 aim = base.GetAimRay().direction;
+            Vector3 flatAim = new Vector3(aim.x, 0f, aim.z);
             if (flatAim.sqrMagnitude < 1e-4f) flatAim = base.characterDirection ? base.characterDirection.forward : base.transform.forward;
             flatAim.Normalize();
             float fwd = Vector3.Dot(new Vector3(input.x, 0f, input.z), flatAim);
@@ -398,7 +398,7 @@ namespace NarutoMod.Survivors.Naruto.SkillStates
             if (Mathf.Abs(input.y) < 0.001f && Mathf.Abs(fwd) > 0.001f)
             {
                 Vector3 right = Vector3.Cross(Vector3.up, flatAim);
-                move = aimXZ * fwd + right * Vector3.Dot(input, right);
+                move = aim * fwd + right * Vector3.Dot(input, right);
             }
             if (base.inputBank.jump.down) move += Vector3.up; // climb
             move = Vector3.ClampMagnitude(move, 1f);
@@ -419,7 +419,7 @@ namespace NarutoMod.Survivors.Naruto.SkillStates
         /// <summary>Commits a charged leap along the aim, pitch-clamped, scaled by charge, mastery and sprint.</summary>
         private void StartLeap(float frac, Vector3? surfaceNormal = null)
         {
-            const float maxPitch = 1.3962634f; // 80 degrees
+            const float maxPitch = 80f * Mathf.Deg2Rad;
             Vector3 dir = base.GetAimRay().direction;
             // Wall release: if the aim points off the face, push off along the normal instead.
             if (surfaceNormal.HasValue && Vector3.Dot(dir, surfaceNormal.Value) < 0.35f)
@@ -473,7 +473,7 @@ namespace NarutoMod.Survivors.Naruto.SkillStates
             AnimSync.Play(base.characterBody, "FullBody, Override", "JumpLeap", 0.05f); // intro clip; the fall pose takes over mid air
         }
 
-        private float age0() => Time.time - leapStart;
+        private float LeapAge() => Time.time - leapStart;
 
         /// <summary>Owns the leap's velocity for its duration; ends on landing, on a wall, when the velocity is cut, or after the max time.</summary>
         private void TickLeap(float dt)
@@ -484,7 +484,7 @@ namespace NarutoMod.Survivors.Naruto.SkillStates
                 leaping = false; // another state (dash/dive) displaced the body; never overwrite that
                 return;
             }
-            if (age0() > 0.1f && walker && walker.onWall)
+            if (LeapAge() > 0.1f && walker && walker.onWall)
             {
                 leaping = false;
                 fallingIdle = false;

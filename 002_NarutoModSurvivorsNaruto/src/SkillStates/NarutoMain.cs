@@ -402,9 +402,9 @@ namespace NarutoMod.Survivors.Naruto.SkillStates
             }
             if (base.inputBank.jump.down) move += Vector3.up; // climb
             move = Vector3.ClampMagnitude(move, 1f);
-            float sprintMult = NarutoTuning.FlightSpeedMult.Value * (base.characterBody.isSprinting ? NarutoTuning.FlightSprintMult.Value : 1f);
-            base.characterMotor.moveDirection = move * sprintMult;
-            Vector3 wanted = move * sprintMult * base.characterMotor.walkSpeed;
+            float speedMult = NarutoTuning.FlightSpeedMult.Value * (base.characterBody.isSprinting ? NarutoTuning.FlightSprintMult.Value : 1f);
+            base.characterMotor.moveDirection = move * speedMult;
+            Vector3 wanted = move * speedMult * base.characterMotor.walkSpeed;
             if (base.characterMotor.isGrounded)
             {
                 base.characterMotor.Motor.ForceUnground(0.1f); // keep the body airborne while flying

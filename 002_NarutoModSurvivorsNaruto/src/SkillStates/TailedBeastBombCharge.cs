@@ -1,5 +1,6 @@
 /*
- * Three skill states that run on the character's state machine. The two chakra-mode techniques
+ * Two skill states that run on the character's state machine (the barrage is in SixPathsBarrage.cs).
+ * The two chakra-mode techniques
  * follow one timeline: a form period, then a charge that the authority pays for in chakra every
  * tick while the button is held, then a throw latched on release, a projectile fired a short delay
  * later, and a return to the main state after a recovery time. Non-authority copies only estimate

@@ -345,11 +345,10 @@ namespace NarutoMod.Survivors.Naruto.Components
             }
             if (shown)
             {
-                // Called every frame while shown but throttled inside; the look is reapplied only
-                // when Version changes, such as a form switch from 4 to 5.
+                // Called every frame while shown but throttled inside; the look and the special
+                // skill are reapplied only when Version changes, such as a form switch from 4 to 5.
                 MuteOwnEffects();
-                if (Version != lookVersion) ApplyVersionLook();
-                SetOverrides(true);
+                if (Version != lookVersion) { ApplyVersionLook(); SetOverrides(true); }
             }
             if (Owner) OwnerUpdate();
         }
